@@ -1,0 +1,47 @@
+using System;
+
+namespace Util
+{
+    /// <summary>
+    /// Windows WEBAPI type
+    /// </summary>
+    public enum WindowsAPIType
+    {
+        Win32_PhysicalMemory,
+        Win32_Processor,
+        win32_DiskDrive,
+        Win32_ComputerSystemProduct,
+        Win32_DesktopMonitor,
+        Win32_VideoController,
+        Win32_OperatingSystem,
+        Win32_NetworkAdapterConfiguration,
+    }
+
+    /// <summary>
+    /// Windows WEBAPI keys
+    /// </summary>
+    public enum WindowsAPIKeys
+    {
+        /// <summary>
+        /// System name
+        /// </summary>
+        Name,
+        VideoProcessor,
+        AdapterRAM,
+        ScreenWidth,
+        ScreenHeight,
+        Version,
+        Size,
+        /// <summary>
+        /// physical memory capacity
+        /// </summary>
+        Capacity,
+        NumberOfCores,
+        /// <summary>
+        /// Server Vendor
+        /// </summary>
+        Vendor
+
+
+    }
+}
