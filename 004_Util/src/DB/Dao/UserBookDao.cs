@@ -16,7 +16,7 @@ namespace Util.DB.Dao
     /// </summary>
     public class UserBookDao
     {
-        private static Logger logger = LogManager.GetLogger(typeof(ChapterDao).FullName);
+        private static Logger logger = LogManager.GetLogger(typeof(UserBookDao).FullName);
 
         private static SqlSugarClient sqlSugarClient = null;
         internal UserBookDao(SqlSugarClient sqlSugarClient)

@@ -16,7 +16,7 @@ namespace Util.DB.Dao
     /// </summary>
     public class UserChapterDao
     {
-        private static Logger logger = LogManager.GetLogger(typeof(ChapterDao).FullName);
+        private static Logger logger = LogManager.GetLogger(typeof(UserChapterDao).FullName);
 
         private static SqlSugarClient sqlSugarClient = null;
         internal UserChapterDao(SqlSugarClient sqlSugarClient)
