@@ -66,9 +66,9 @@ namespace CalroVel.DataTrack
             // Keys are the TrackType names stored in each record's trackType; the mapped type is
             // what its trackData is deserialized into and what packs its upload.
             DicTrackType.Clear();
-            DicTrackType.Add(TrackType.上线时间.ToString(), typeof(RecOnline));
-            DicTrackType.Add(TrackType.打开书籍时间.ToString(), typeof(RecOpenBook));
-            DicTrackType.Add(TrackType.打开素材时间.ToString(), typeof(RecOpenRes));
+            DicTrackType.Add(TrackType.OnlineTime.ToString(), typeof(RecOnline));
+            DicTrackType.Add(TrackType.BookOpen.ToString(), typeof(RecOpenBook));
+            DicTrackType.Add(TrackType.ResourceOpen.ToString(), typeof(RecOpenRes));
             trackConfig = iniFilePath;
             UserID = userID;
             // Records left Waiting by a previous run are closed here, before FirstTackTime and the

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PelbeLixContext;
 
 namespace Stubs.Server
 {
@@ -40,7 +41,7 @@ namespace Stubs.Server
         private void BookShareRoutes()
         {
             // 添加同步: stamps the items with a new modified value and returns it
-            Map("POST", Setting("N"), call =>
+            Map("POST", PathOf(BusinessUrl.BookAsyncAddListUrl), call =>
             {
                 List<SyncItem> items = call.Read<List<SyncItem>>();
                 lastModified = Math.Max(lastModified + 1, DateTimeOffset.UtcNow.ToUnixTimeMilliseconds());
@@ -58,14 +59,14 @@ namespace Stubs.Server
                 return Ok(lastModified);
             });
             // 查询同步: what changed after the client's modified value
-            Map("POST", Setting("m"), call =>
+            Map("POST", PathOf(BusinessUrl.BookAsyncFindMapUrl), call =>
             {
                 FindParam p = call.Read<FindParam>();
                 return Ok(synced.Where(o => o.UserId == p.UserId && o.BookId == p.BookId && o.Modified > p.Modified).ToList());
             });
             // 可清理的已分享书本; the stand-in knows no book names, so the id stands for the name
-            Map("POST", Setting("l"), call => Ok(synced.Select(o => o.BookId).Distinct().Select(id => new { BookId = id, BookName = id }).ToList()));
-            Map("POST", Setting("M"), call =>
+            Map("POST", PathOf(BusinessUrl.BookShareListCleanUrl), call => Ok(synced.Select(o => o.BookId).Distinct().Select(id => new { BookId = id, BookName = id }).ToList()));
+            Map("POST", PathOf(BusinessUrl.BookShareDeleteUrl), call =>
             {
                 string bookId = call.Read<SyncItem>().BookId;
                 int removed = synced.RemoveAll(o => o.BookId == bookId);

@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
-using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -59,11 +58,11 @@ namespace Stubs.Server
         }
 
         /// <summary>
-        /// The path the client reads through aj.ak.&lt;name&gt;, from the same setting.
+        /// The path of an address the client builds (BusinessUrl), null when it has none.
         /// </summary>
-        public static string Setting(string name)
+        public static string PathOf(string url)
         {
-            return ConfigurationManager.AppSettings["aj.ak." + name];
+            return string.IsNullOrEmpty(url) ? null : new Uri(new Uri("http://127.0.0.1/"), url).AbsolutePath;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the service's tracking uploads: keeps every record it receives, per address.
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using PelbeLixContext;
 
 namespace Stubs.Server
 {
@@ -15,9 +16,9 @@ namespace Stubs.Server
         private void TrackRoutes()
         {
             // 上线时间, 打开书籍, 打开素材
-            foreach (string path in new[] { Setting("T"), Setting("t"), Setting("U") })
+            foreach (string path in new[] { BusinessUrl.TrackOnlineTimeUrl, BusinessUrl.TrackOpenBookUrl, BusinessUrl.TrackOpenResUrl })
             {
-                Map("POST", path, call =>
+                Map("POST", PathOf(path), call =>
                 {
                     JArray records = JArray.Parse(call.Body);
                     if (!tracked.ContainsKey(call.Path))
@@ -30,7 +31,7 @@ namespace Stubs.Server
                     }
                     return Ok(records.Count);
                 });
-                Map("GET", path, call => Ok(tracked.ContainsKey(call.Path) ? tracked[call.Path] : new JArray()));
+                Map("GET", PathOf(path), call => Ok(tracked.ContainsKey(call.Path) ? tracked[call.Path] : new JArray()));
             }
         }
     }

@@ -14,8 +14,8 @@ namespace CalroVel.Entity.DataTrack
     }
    public enum TrackStatus
    {
-       Tracking,
-       Tracked,
+       Waiting,
+       Closed,
        Uploaded
    }
 
