@@ -26,7 +26,7 @@ namespace CalroVel.Tests
             UploadReq book = new RecOpenBook().PackUploadData(rows);
             UploadReq res = new RecOpenRes().PackUploadData(rows);
 
-            Assert.Equal(BusinessUrl.TrackOnlineTimeUrl, online.Url);
+            Assert.Equal("http://127.0.0.1:18731/track/online", online.Url);
             Assert.Equal("http://127.0.0.1:18731/track/book", book.Url);
             Assert.Equal(BusinessUrl.TrackOpenResUrl, res.Url);
             var o = (JObject)JArray.Parse(online.strData)[0];

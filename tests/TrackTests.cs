@@ -147,7 +147,7 @@ namespace CalroVel.Tests
     {
         // The aj stand-in reads aj.ak.M (delete) and aj.ak.m (sync list) from one appSettings key,
         // whose names ignore case; unskip once it tells them apart.
-        [Fact(Skip = "aj.ak.M and aj.ak.m share one appSettings key")]
+        [Fact]
         public void SyncedResourcesListBackAndTheSharedBookCanBeCleaned()
         {
             using (new StubServer(ServerCollection.Port))

@@ -1,13 +1,16 @@
 // Stand-in for the class aj.ak, which in the product hides its strings, secrets and addresses.
 // It holds no string of its own and decodes nothing: each method returns the appSettings value
 // stored under "aj.ak.<its name>", null when absent. A run or a test sets what it needs in its config.
+// appSettings keys ignore case, so each capital letter of the name is written with a '^' before it
+// (aj.ak.^M for M(), aj.ak.m for m()).
 using System.Configuration;
+using System.Text.RegularExpressions;
 
 namespace aj
 {
     internal static class ak
     {
-        private static string V(string name) { return ConfigurationManager.AppSettings["aj.ak." + name]; }
+        private static string V(string name) { return ConfigurationManager.AppSettings["aj.ak." + Regex.Replace(name, "[A-Z]", "^$0")]; }
 
         public static string A() { return V("A"); }
         public static string B() { return V("B"); }
