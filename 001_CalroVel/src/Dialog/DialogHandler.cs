@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
+using BookReader.WPF.Dialog;
 
 namespace CalroVel.Dialog
 {

@@ -13,6 +13,7 @@ using BookReader.WPF;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;
+using BookReader.WPF.Dialog;
 
 namespace CalroVel.Dialog
 {
@@ -74,7 +75,7 @@ namespace CalroVel.Dialog
                     // Only student checkboxes carry a DataContext, set in Init to the book key and
                     // its resource list; this cast depends on that.
                     var item = (KeyValuePair<string, List<string>>)book.Value;                    
-                    BookReaderApi.RemoveRes(DigiContext.CurrentUser.Uuid, DigiUtil.GetBookPDFullName(book.Key), item.Value);
+                    BookReaderApi.RemoveRes(DigiContext.CurrentUser.UserName, DigiUtil.GetBookPDFullName(book.Key), item.Value);
                     
                 }
                

@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using CalroVel.Bussiness;
 using Util;
+using BookReader.WPF.Dialog;
 
 namespace CalroVel.Dialog
 {

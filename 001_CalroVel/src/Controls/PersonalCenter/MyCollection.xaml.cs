@@ -16,6 +16,10 @@ using Util;
 using CalroVel.Utils;
 using CalroVel.Utils.FormDataReq;
 using CalroVel.Models.MyQuestionAndReply;
+using GetQuestionDetail = CalroVel.Models.MyQuestionAndReply.GetQuestionDetail;
+using GetMyReplyList = CalroVel.Models.MyQuestionAndReply.GetMyReplyList;
+using AddRestReply = CalroVel.Models.MyQuestionAndReply.AddRestReply;
+using UpsVote = CalroVel.Models.MyQuestionAndReply.UpsVote;
 using static CalroVel.Models.MyCollection.GetCollectionList.Response;
 
 namespace CalroVel.Controls.PersonalCenter
@@ -210,6 +214,7 @@ namespace CalroVel.Controls.PersonalCenter
                         QuestionListBoxItem listBoxItem = new QuestionListBoxItem();
                         listBoxItem.Tag = question.QuestionId;
                         listBoxItem.DataContext = question;
+                        listBoxItem.PreviewMouseLeftButtonUp += SelectQuestion_MouseUp;
                         listBoxItem.Title = $"{question.BookQuestion.BookName}  {question.BookQuestion.ChapterName}";
                         // Dates of 7 or more characters are cut to their first seven, with '-'
                         // turned into '.', so a "yyyy-MM-..." value shows as "yyyy.MM". Shorter

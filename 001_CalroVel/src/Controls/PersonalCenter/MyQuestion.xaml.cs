@@ -291,6 +291,7 @@ namespace CalroVel.Controls.PersonalCenter
                         QuestionListBoxItem listItem = new QuestionListBoxItem();
                         listItem.Tag = item.BookQuestionImg.Uuid;
                         listItem.DataContext = item;
+                        listItem.PreviewMouseLeftButtonUp += SelectQuestion_MouseUp;
                         listItem.Title = item.BookQuestionImg.BookName + "  " + item.BookQuestionImg.ChapterName;
                         // The list shows only the first seven characters of the creation time,
                         // with '-' turned into '.'. Shorter strings are shown unchanged.
