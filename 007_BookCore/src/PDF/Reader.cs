@@ -173,7 +173,7 @@ namespace BookCore.PDF
 
                 // At 90 or 270 degrees the page width becomes its vertical extent. Width then
                 // feeds the running height, and height competes for the widest page.
-                if (rotate == Rotation.e_90 || rotate == Rotation.e_270)
+                if (rotate == Rotation.e_Rotation90 || rotate == Rotation.e_Rotation270)
                 {
                     if (0 == i)
                     {

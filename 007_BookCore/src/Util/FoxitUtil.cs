@@ -3,6 +3,7 @@ using foxit.common.fxcrt;
 using foxit.pdf;
 using System;
 using System.Drawing;
+using PointF = foxit.common.fxcrt.PointF;
 
 namespace BookCore.Util
 {

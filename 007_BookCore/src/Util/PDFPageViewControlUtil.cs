@@ -1,7 +1,5 @@
 using BookCore.Entity;
-using BookCore.my_exception;
 using BookCore.PDF;
-using BookCore.Required.AlbumCreation;
 using PelbeLixContext;
 using foxit.common;
 using foxit.common.fxcrt;
@@ -1252,7 +1250,7 @@ namespace BookCore.Util
 
             PDFReaderDoc = new PDFReaderDoc();
             // The password is derived from the file name without its extension.
-            string pwdName = Path.GetFileName(fileName);
+            string pwdName = System.IO.Path.GetFileName(fileName);
             int dotIndex = pwdName.LastIndexOf('.');
             if (dotIndex > 0)
             {
