@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using BookCore.Entity;
+using BookCore.PDF;
+using BookCore.Util;
+using Newtonsoft.Json;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
+using Xunit;
+using BookUtil = BookCore.Util.Util;
+using DocPoint = foxit.common.fxcrt.PointF;
+using WinPoint = System.Windows.Point;
+
+namespace CalroVel.Tests
+{
+    /// <summary>
+    /// The reader's engine over a small password-protected book made here. One class, because
+    /// AnnotInfoUtil is one instance per process.
+    /// </summary>
+    public class BookCoreTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "bookcore-" + Guid.NewGuid().ToString("N"));
+        private readonly string book;
+
+        public BookCoreTests()
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "client", "u1"));
+            book = Path.Combine(folder, "bk01.pdf");
+            MakeBook(book, new PDFPageViewControlUtil().GetPdfPwd("bk01"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// Five pages 600 pt wide, 799.5 and 899.5 pt tall in turn (800 and 900 px at 72 dpi), book
+        /// pages 1-5 in chapters c1 and c2; bookmarks Ch1 (page 1, child Sec on page 2) and Ch2
+        /// (page 3); page 1 holds a product resource that opens a link when pressed.
+        /// </summary>
+        private static void MakeBook(string path, string password)
+        {
+            var doc = new PdfDocument();
+            for (int i = 0; i < 5; i++)
+            {
+                PdfPage page = doc.AddPage();
+                page.Width = XUnit.FromPoint(600);
+                page.Height = XUnit.FromPoint(i % 2 == 0 ? 799.5 : 899.5);
+                page.Elements.SetName("/pageIndex", "/" + (i + 1));
+                page.Elements.SetName("/chapterId", i < 3 ? "/c1" : "/c2");
+            }
+            doc.Outlines.Add("Ch1", doc.Pages[1]).Outlines.Add("Sec", doc.Pages[2]);
+            doc.Outlines.Add("Ch2", doc.Pages[3]);
+
+            var link = new PdfDictionary(doc);
+            link.Elements.SetName("/S", "/URI");
+            link.Elements.SetString("/URI", "res://p1");
+            var pressed = new PdfDictionary(doc);
+            pressed.Elements["/D"] = link;
+            var annot = new PdfDictionary(doc);
+            annot.Elements.SetName("/Subtype", "/Link");
+            annot.Elements["/Rect"] = new PdfRectangle(new XPoint(30, 40), new XPoint(48, 58));
+            annot.Elements["/AA"] = pressed;
+            annot.Elements.SetName("/resId", "/p1");
+            annot.Elements.SetName("/SourceType", "/Video");
+            annot.Elements.SetInteger("/pageIndex", 2);
+            doc.Internals.AddObject(annot);
+            var annots = new PdfArray(doc);
+            annots.Elements.Add(annot.Reference);
+            doc.Pages[1].Elements["/Annots"] = annots;
+
+            doc.SecuritySettings.UserPassword = password;
+            doc.SecuritySettings.OwnerPassword = "owner";
+            doc.Save(path);
+        }
+
+        /// <summary>
+        /// Opens the book as the reader does: a 1600 x 900 view at 72 dpi, fitted, icons defined.
+        /// </summary>
+        private PDFPageViewControlUtil Open(string file)
+        {
+            AnnotInfoUtil.Instance.Load(folder, "pc", "u1");
+            var view = new PDFPageViewControlUtil { DpiX = 72, DpiY = 72, Platform = "pc", ClientRectangle = new RectangleF(0, 0, 1600, 900) };
+            view.ActRefreshInk = () => { };
+            if (!view.OpenPDF(file))
+                return null;
+            view.CalculateZoomFactor();
+            view.InitInnerAnnotDefinitions();
+            view.SetVisiblePage();
+            return view;
+        }
+
+        private static int[] Shown(PDFPageViewControlUtil view)
+        {
+            return view.PageToDisplayInfoList.Select(p => p.page_index).ToArray();
+        }
+
+        private T ReadJson<T>(string name)
+        {
+            return JsonConvert.DeserializeObject<T>(File.ReadAllText(Path.Combine(folder, "client", "u1", name)));
+        }
+
+        [Fact]
+        public void TheBookOpensWithThePasswordDerivedFromItsNameAndShowsItsPagesAndCatalog()
+        {
+            string key = ConfigurationManager.AppSettings["aj.ak.c"];
+            Assert.Equal(global::Util.Encryption.EncodeAES("bk01", key.Substring(0, 16), key.Substring(16)), new PDFPageViewControlUtil().GetPdfPwd("bk01"));
+
+            PDFPageViewControlUtil view = Open(book);
+            Assert.NotNull(view);
+            Assert.Equal(5, view.GetPageCount());
+            Assert.Equal(4, view.GetBookPageIndex(3));
+            Assert.Equal("c2", view.GetChapterId(3));
+
+            List<Catalog> catalog = view.GetBookCatalog();
+            Assert.Equal(new[] { "Ch1", "Ch2" }, catalog.Select(c => c.Title));
+            Assert.Equal(new[] { 1, 3 }, catalog.Select(c => c.Page));
+            Assert.Equal("Sec", catalog[0].Children.Single().Title);
+            Assert.Equal(2, catalog[0].Children[0].Page);
+
+            // Under another name the derived password is another one.
+            string other = Path.Combine(folder, "bk02.pdf");
+            File.Copy(book, other);
+            Assert.Null(Open(other));
+        }
+
+        [Fact]
+        public void PagesAreLaidOutInOneColumnWithAGapAboveEach()
+        {
+            var doc = new PDFReaderDoc();
+            Assert.Equal(foxit.common.ErrorCode.e_ErrSuccess, doc.LoadPDFDocument(book, new PDFPageViewControlUtil().GetPdfPwd("bk01")));
+            doc.UpdatePDFPages(72, 72, foxit.common.Rotation.e_Rotation0, false);
+
+            Assert.Equal(800f, doc.GetPage(0).GetPageHeight());
+            Assert.Equal(600.5f, doc.GetPage(0).GetPageWidth());
+            Assert.Equal(806f, doc.GetPage(0).GetPageTotalHeightWithSpace(1f));
+            Assert.Equal(2562f, doc.GetPage(1).GetPageTotalHeightWithSpace(1.5f));
+            Assert.Equal(2562f, doc.GetPagesRealHeight(2, 1.5f));
+            Assert.Equal(4200f + 6 * 6, doc.GetRealHeight(1f));
+
+            // Bottoms at zoom 1: 806, 1712, 2518, ...
+            int start = -1, end = -1;
+            doc.FindVisiblePage(810, 1800, ref start, ref end, 1f);
+            Assert.Equal(1, start);
+            Assert.Equal(2, end);
+
+            // Turned a quarter, the page widths make the height.
+            doc.UpdatePDFPages(72, 72, foxit.common.Rotation.e_Rotation90, true);
+            Assert.Equal(5 * 600.5f + 6 * 6, doc.GetRealHeight(1f));
+            doc.Dispose();
+        }
+
+        [Fact]
+        public void ZoomStaysBetweenTheFittedZoomAndThree()
+        {
+            PDFPageViewControlUtil view = Open(book);
+            float fitted = 900f / 800f;
+            Assert.Equal(fitted, view.ZoomFactor, 4);
+            Assert.True(view.ZoomOut());
+            Assert.Equal(fitted, view.ZoomFactor, 4);
+
+            while (view.ZoomIn())
+            {
+            }
+            Assert.Equal(3f, view.ZoomFactor);
+            // The zoomed page is lifted by half of what it grew: (2400 - 900) / 2.
+            Assert.Equal(-750, view.PageToDisplayInfoList[0].scroll_bar_y);
+            Assert.True(view.ZoomOut());
+            Assert.Equal(2.9f, view.ZoomFactor, 4);
+
+            // A view too low for the page fits at 0.125, but never zooms out below 0.3.
+            view.ClientRectangle = new RectangleF(0, 0, 1600, 100);
+            view.CalculateZoomFactor();
+            Assert.True(view.ZoomOut());
+            Assert.Equal(0.3f, view.ZoomFactor);
+            Assert.False(view.ZoomOut());
+        }
+
+        [Fact]
+        public void DoublePageModeShowsTheCoverAloneThenTurnsSpreads()
+        {
+            PDFPageViewControlUtil view = Open(book);
+            Assert.Equal(new[] { 0 }, Shown(view));
+
+            Assert.True(view.GoToNextPage());
+            Assert.Equal(new[] { 1, 2 }, Shown(view));
+            Assert.Equal(800 - (int)(600.5f * view.ZoomFactor), view.PageToDisplayInfoList[0].scroll_bar_x);
+            Assert.Equal(800, view.PageToDisplayInfoList[1].scroll_bar_x);
+            Assert.True(view.GoToNextPage());
+            Assert.Equal(new[] { 3, 4 }, Shown(view));
+
+            Assert.True(view.GoToPrePage());
+            Assert.Equal(new[] { 1, 2 }, Shown(view));
+            Assert.True(view.GoToPrePage());
+            Assert.Equal(new[] { 0 }, Shown(view));
+            Assert.False(view.GoToPrePage());
+            Assert.Equal(0, AnnotInfoUtil.Instance.GetPageIndex());
+        }
+
+        [Fact]
+        public void ResourcesAreDrawnOnTheirPageAndKeptInTheUsersStore()
+        {
+            PDFPageViewControlUtil view = Open(book);
+            Assert.True(view.GoToPage(1));
+            // The book's own resource: read from its annotation, placed at its rect without x/y keys.
+            AnnotScreenPair product = view.AnnotScreenPairList.Single(p => p.AnnotInfo.IsProduct);
+            Assert.Equal("p1", product.AnnotInfo.Id);
+            Assert.Equal("Video", product.AnnotInfo.Type);
+            Assert.Equal(30, product.AnnotInfo.X);
+            Assert.Equal(40, product.AnnotInfo.Y);
+
+            // A note is placed by XF/YF; the icon goes where they say.
+            var note = new AnnotInfo { Id = "n1", Name = "n1", Type = "Mark", PageIndex = 1, XF = 120.5f, YF = 300f, Text = "note" };
+            string id;
+            Assert.True(view.AddAnnot(note, out id));
+            Assert.Equal("n1", id);
+            Assert.Equal(120f, view.AnnotScreenPairList[0].PDFAnnot.GetRect().left);
+            Assert.Equal(300f, view.AnnotScreenPairList[0].PDFAnnot.GetRect().bottom);
+            Assert.Equal(120.5f, ReadJson<List<AnnotInfo>>("clientRes.json").Single().XF);
+            Assert.Equal(new[] { "n1" }, ReadJson<AnnotModifyInfo>("modified.json").AddIds);
+
+            // Stored notes come back on their page when the book is opened again.
+            PDFPageViewControlUtil again = Open(book);
+            Assert.Equal("n1", again.AnnotScreenPairList.Single().AnnotInfo.Id);
+
+            Assert.True(again.RemoveAnnot(note));
+            Assert.Empty(ReadJson<List<AnnotInfo>>("clientRes.json"));
+            Assert.Equal(new[] { "n1" }, ReadJson<AnnotModifyInfo>("modified.json").RemovedIds);
+            Assert.Equal(0, again.GetPage(0).GetPDFPage().GetAnnotCount());
+        }
+
+        [Fact]
+        public void AnInkStrokeIsSavedToTheUsersFdfAndComesBackWhenTheBookIsOpenedAgain()
+        {
+            PDFPageViewControlUtil view = Open(book);
+            var ink = new PDFAnnotInkUtil(view) { Username = "u1", UserId = "42" };
+            view.ActRefreshInk = ink.RefreshInk;
+            ink.Loaded();
+            // Page 0 is shown alone from x = 463 to 1138.
+            Assert.Equal(FuncResule.HANDLED, ink.OnMouseDown("ink", new WinPoint(700, 200), new DocPoint(), 0));
+            ink.OnMouseMove("ink", new WinPoint(750, 250), new DocPoint(), 0);
+            ink.OnMouseMove("ink", new WinPoint(800, 300), new DocPoint(), 0);
+            ink.Render(new Bitmap(1600, 900));
+            Assert.Equal(FuncResule.HANDLED, ink.OnMouseUp("ink", new WinPoint(800, 300), new DocPoint(), 0));
+            Assert.Contains("/InkList", File.ReadAllText(Path.Combine(folder, "client", "u1", "42.fdf")));
+
+            PDFPageViewControlUtil again = Open(book);
+            var ink2 = new PDFAnnotInkUtil(again) { Username = "u1", UserId = "42" };
+            again.ActRefreshInk = ink2.RefreshInk;
+            ink2.Loaded();
+            using (Bitmap page = again.GetPageBitmapNew())
+            {
+                Color onStroke = page.GetPixel(750, 250);
+                Assert.True(onStroke.R > 200 && onStroke.G < 100, onStroke.ToString());
+                Assert.Equal(Color.White.ToArgb(), page.GetPixel(750, 400).ToArgb());
+            }
+        }
+
+        [Fact]
+        public void ResourcePathsFollowThePlatformAndTheUser()
+        {
+            Assert.Equal("/b/resource/img/a.png", BookUtil.GetBookResFilePath("/b", "product", "u1", "\\img\\a.png"));
+            Assert.Equal("/b/client/u1/res/a.png", BookUtil.GetBookResFilePath("/b", "pc", "u1", "a.png"));
+            Assert.Equal("", BookUtil.GetBookResFilePath("/b", "pc", "", "a.png"));
+            Assert.Equal("/b/productRes.json", BookUtil.GetBookResConfigFilePath("/b", "product", "u1"));
+            Assert.Equal("/b/client/u1/clientRes.json", BookUtil.GetBookResConfigFilePath("/b", "pc", "u1"));
+            Assert.Equal("/b/client/u1/42.fdf", BookUtil.GetFDFilePath("/b", "u1", "42"));
+            Assert.Equal("client/u1/42.fdf", BookUtil.GetSubFDFilePath("u1", "42"));
+            Assert.Equal(folder, BookUtil.GetBookFolderByBookFile(book));
+            Assert.Equal("", BookUtil.GetBookFolderByBookFile(Path.Combine(folder, "none.pdf")));
+            Assert.Equal("math", BookUtil.GetBookIdByBookName("math.v2.ebk"));
+        }
+    }
+}
