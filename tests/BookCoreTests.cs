@@ -234,20 +234,29 @@ namespace CalroVel.Tests
             Assert.Equal(0, again.GetPage(0).GetPDFPage().GetAnnotCount());
         }
 
+        private static void Stroke(PDFAnnotInkUtil ink, string tool, params WinPoint[] points)
+        {
+            ink.OnMouseDown(tool, points[0], new DocPoint(), 0);
+            for (int i = 1; i < points.Length; i++)
+                ink.OnMouseMove(tool, points[i], new DocPoint(), 0);
+            // The view paints between moves; the eraser is sampled from that layer.
+            ink.Render(new Bitmap(1600, 900));
+            Assert.Equal(FuncResule.HANDLED, ink.OnMouseUp(tool, points[points.Length - 1], new DocPoint(), 0));
+        }
+
         [Fact]
-        public void AnInkStrokeIsSavedToTheUsersFdfAndComesBackWhenTheBookIsOpenedAgain()
+        public void InkStrokesAndErasingAreSavedToTheUsersFdfAndComeBackWhenTheBookIsOpenedAgain()
         {
             PDFPageViewControlUtil view = Open(book);
             var ink = new PDFAnnotInkUtil(view) { Username = "u1", UserId = "42" };
             view.ActRefreshInk = ink.RefreshInk;
             ink.Loaded();
-            // Page 0 is shown alone from x = 463 to 1138.
-            Assert.Equal(FuncResule.HANDLED, ink.OnMouseDown("ink", new WinPoint(700, 200), new DocPoint(), 0));
-            ink.OnMouseMove("ink", new WinPoint(750, 250), new DocPoint(), 0);
-            ink.OnMouseMove("ink", new WinPoint(800, 300), new DocPoint(), 0);
-            ink.Render(new Bitmap(1600, 900));
-            Assert.Equal(FuncResule.HANDLED, ink.OnMouseUp("ink", new WinPoint(800, 300), new DocPoint(), 0));
-            Assert.Contains("/InkList", File.ReadAllText(Path.Combine(folder, "client", "u1", "42.fdf")));
+            // Page 0 is shown alone from x = 463 to 1138. Two strokes, then the eraser cuts the first.
+            Stroke(ink, "ink", new WinPoint(600, 200), new WinPoint(700, 200), new WinPoint(800, 200));
+            Stroke(ink, "ink", new WinPoint(600, 400), new WinPoint(700, 400), new WinPoint(800, 400));
+            Stroke(ink, "eraser", new WinPoint(700, 150), new WinPoint(700, 250));
+            string fdf = File.ReadAllText(Path.Combine(folder, "client", "u1", "42.fdf"));
+            Assert.Equal(3, fdf.Split(new[] { "/InkList" }, StringSplitOptions.None).Length - 1);
 
             PDFPageViewControlUtil again = Open(book);
             var ink2 = new PDFAnnotInkUtil(again) { Username = "u1", UserId = "42" };
@@ -255,9 +264,13 @@ namespace CalroVel.Tests
             ink2.Loaded();
             using (Bitmap page = again.GetPageBitmapNew())
             {
-                Color onStroke = page.GetPixel(750, 250);
-                Assert.True(onStroke.R > 200 && onStroke.G < 100, onStroke.ToString());
-                Assert.Equal(Color.White.ToArgb(), page.GetPixel(750, 400).ToArgb());
+                foreach (Point onInk in new[] { new Point(650, 201), new Point(750, 201), new Point(700, 401) })
+                {
+                    Color c = page.GetPixel(onInk.X, onInk.Y);
+                    Assert.True(c.R > 200 && c.G < 100, onInk + " " + c);
+                }
+                Assert.Equal(Color.White.ToArgb(), page.GetPixel(700, 201).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), page.GetPixel(700, 300).ToArgb());
             }
         }
 

@@ -43,7 +43,8 @@ namespace BookCore.Util
         private List<List<System.Drawing.PointF>> inkPointLists = new List<List<System.Drawing.PointF>>();
         private List<WinPointList> inkLinePointLists = new List<WinPointList>();
         /// <summary>
-        /// Lines parked here while in GDI mode; SetDrawMode swaps them with inkLinePointLists.
+        /// Lines parked here while in Annot mode, where the page draws them as annotations; SetDrawMode
+        /// swaps them with inkLinePointLists, so GDI drawing and erasing start from them.
         /// </summary>
         private List<WinPointList> inkLineTempPointLists = new List<WinPointList>();
 
@@ -655,7 +656,7 @@ namespace BookCore.Util
             CurrentDrawMode = dm;
 
             // 模式切换。将暂存的线与绘制的线互换
-            if (dm == DrawMode.GDI)
+            if (dm == DrawMode.Annot)
             {
                 inkLineTempPointLists.Clear();
                 inkLineTempPointLists.AddRange(inkLinePointLists.ToArray());
