@@ -63,7 +63,7 @@ namespace CalroVel.Tests
             var pressed = new PdfDictionary(doc);
             pressed.Elements["/D"] = link;
             var annot = new PdfDictionary(doc);
-            annot.Elements.SetName("/Subtype", "/Link");
+            annot.Elements.SetName("/Subtype", "/Screen");
             annot.Elements["/Rect"] = new PdfRectangle(new XPoint(30, 40), new XPoint(48, 58));
             annot.Elements["/AA"] = pressed;
             annot.Elements.SetName("/resId", "/p1");
