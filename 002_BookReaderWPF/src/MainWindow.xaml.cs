@@ -1129,7 +1129,7 @@ namespace BookReader.WPF
                 }
                 long modified = -1;
                 this.uploadedCount++;
-                if (args.State == DownloadUploadCompleteState.Complete)
+                if (args.State == DownloadUploadCompleteState.BookCompleted)
                 {
                     this.Dispatcher.BeginInvoke((Action)(()=>
                     {
@@ -1175,7 +1175,7 @@ namespace BookReader.WPF
             }
             else
             {
-                if (args.State == DownloadUploadCompleteState.Complete)
+                if (args.State == DownloadUploadCompleteState.BookCompleted)
                 {
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {

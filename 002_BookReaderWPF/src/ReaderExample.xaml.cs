@@ -1,9 +1,7 @@
 using BookCore;
 using BookCore.PDF;
-using BookReader.Model;
 using BookReader.WPF.Utils;
 using BookUI.WPF.Helper;
-using ComControl;
 using System;
 using System.Drawing;
 using System.Windows;

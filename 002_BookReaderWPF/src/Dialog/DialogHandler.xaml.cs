@@ -1,4 +1,3 @@
-using BookReader.Model;
 using BookUI.WPF;
 using NLog;
 using System;
@@ -19,34 +18,34 @@ namespace BookReader.WPF.Dialog
         /// act on it. GetInsertAnnotation never changes it.
         /// </summary>
         private DialogControl dialog;
-        private Dictionary<Model.Dialog, DialogControl> DialogCollection;
+        private Dictionary<Dialog, DialogControl> DialogCollection;
         private static Logger logger = LogManager.GetLogger("Book.GEP.Dialog.DialogHandler");
         public DialogHandler()
         {
             InitializeComponent();
-            DialogCollection = new Dictionary<Model.Dialog, DialogControl>();
+            DialogCollection = new Dictionary<Dialog, DialogControl>();
         }
 
         public EditTopic GetEditTopic()
         {
-            dialog = Factory(Model.Dialog.EditTopic);
+            dialog = Factory(Dialog.EditTopic);
             return dialog as EditTopic;
         }
 
         public InsertAnnotation GetInsertAnnotation(int pageindex, int cX, int cY)
         {
-             return Factory(Model.Dialog.InsertAnnotation,new object[]{ pageindex,cX,cY}) as InsertAnnotation;
+             return Factory(Dialog.InsertAnnotation,new object[]{ pageindex,cX,cY}) as InsertAnnotation;
         }
 
         public ShareResources GetShareResources()
         {
-            dialog = Factory(Model.Dialog.ShareResources);
+            dialog = Factory(Dialog.ShareResources);
             return dialog as ShareResources;
         }
 
         public Loading GetLoading()
         {
-            dialog = Factory(Model.Dialog.Loading);
+            dialog = Factory(Dialog.Loading);
             return dialog as Loading;
         }
 
@@ -55,7 +54,7 @@ namespace BookReader.WPF.Dialog
         /// case-insensitively as this namespace plus the enum name. A missing type throws inside
         /// the try, which logs and returns null.
         /// </summary>
-        private DialogControl Factory(Model.Dialog dialog)
+        private DialogControl Factory(Dialog dialog)
         {
             if (DialogCollection.ContainsKey(dialog))
             {
@@ -64,7 +63,7 @@ namespace BookReader.WPF.Dialog
             try
             {
                 object obj = Activator.CreateInstance(
-                    Type.GetType(this.GetType().Namespace + "." + Enum.GetName(typeof(Model.Dialog), dialog), true, true)
+                    Type.GetType(this.GetType().Namespace + "." + Enum.GetName(typeof(Dialog), dialog), true, true)
                     );
                 DialogCollection.Add(dialog, obj as DialogControl);
                 Body.Children.Add(obj as UserControl);
@@ -81,11 +80,11 @@ namespace BookReader.WPF.Dialog
         /// Not cached: every call constructs a new control, using the constructor that matches
         /// args.
         /// </summary>
-        private DialogControl Factory(Model.Dialog dialog,object[] args)
+        private DialogControl Factory(Dialog dialog,object[] args)
         {
             try
             {
-                Type type = Type.GetType(this.GetType().Namespace + "." + Enum.GetName(typeof(Model.Dialog), dialog), true, true);
+                Type type = Type.GetType(this.GetType().Namespace + "." + Enum.GetName(typeof(Dialog), dialog), true, true);
                 object obj = Activator.CreateInstance(
                     type,args);
                 // The first existing child of the same type is replaced, so Body holds one copy.
