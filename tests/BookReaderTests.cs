@@ -10,8 +10,17 @@ using Xunit;
 namespace CalroVel.Tests
 {
     /// <summary>
+    /// Run apart from the other classes: AnnotInfoUtil is one instance per process.
+    /// </summary>
+    [CollectionDefinition("BookReader", DisableParallelization = true)]
+    public class BookReaderCollection
+    {
+    }
+
+    /// <summary>
     /// The shell's clean-up of shared resources through BookReaderApi, over book folders made here.
     /// </summary>
+    [Collection("BookReader")]
     public class BookReaderTests : IDisposable
     {
         private readonly string root = Path.Combine(Path.GetTempPath(), "bookreader-" + Guid.NewGuid().ToString("N"));
