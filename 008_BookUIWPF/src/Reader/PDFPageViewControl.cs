@@ -465,11 +465,21 @@ namespace BookUI.WPF.Reader
         /// </summary>
         private void OpenAnnotAt(int pageIndex, PointF docPoint)
         {
-            int bookPageIndex = util.GetBookPageIndex(pageIndex);
+            // The icons of the clicked page, by unique id: in double-page mode both pages use
+            // the same page space.
+            var pageAnnotIds = new HashSet<string>();
+            var pdfPage = util.GetPage(pageIndex).GetPDFPage();
+            int annotCount = pdfPage.GetAnnotCount();
+            for (int i = 0; i < annotCount; i++)
+            {
+                var annot = pdfPage.GetAnnot(i);
+                pageAnnotIds.Add(annot.GetUniqueID());
+                annot.Dispose();
+            }
             foreach (AnnotScreenPair pair in util.AnnotScreenPairList)
             {
                 AnnotInfo ai = pair.AnnotInfo;
-                if (ai == null || ai.PageIndex != bookPageIndex)
+                if (ai == null || !pageAnnotIds.Contains(pair.PDFAnnot.GetUniqueID()))
                 {
                     continue;
                 }
