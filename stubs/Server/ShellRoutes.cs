@@ -1,7 +1,8 @@
 // Stand-in for the service's personal-centre calls the shell makes through RestManager and
 // FormData: my questions and their replies, sub-replies, upvotes, collections and reports, for one
 // signed-in user. In memory; the first data is read from the JSON file named by the environment
-// variable CALROVEL_SHELL_DATA when set (a ShellData: User, Questions, Collections).
+// variable CALROVEL_SHELL_DATA when set (a ShellData: User, Questions, Collections; ShellData.json is
+// a sample).
 // Answers are {"code":200,"message":"","body":...}; an unknown id gives code 404.
 using System;
 using System.Collections.Generic;
