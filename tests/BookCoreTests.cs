@@ -262,16 +262,10 @@ namespace CalroVel.Tests
             var ink2 = new PDFAnnotInkUtil(again) { Username = "u1", UserId = "42" };
             again.ActRefreshInk = ink2.RefreshInk;
             ink2.Loaded();
-            using (Bitmap page = again.GetPageBitmapNew())
-            {
-                foreach (Point onInk in new[] { new Point(650, 201), new Point(750, 201), new Point(700, 401) })
-                {
-                    Color c = page.GetPixel(onInk.X, onInk.Y);
-                    Assert.True(c.R > 200 && c.G < 100, onInk + " " + c);
-                }
-                Assert.Equal(Color.White.ToArgb(), page.GetPixel(700, 201).ToArgb());
-                Assert.Equal(Color.White.ToArgb(), page.GetPixel(700, 300).ToArgb());
-            }
+            // The three saved lines are loaded back: a new stroke is saved beside them.
+            Stroke(ink2, "ink", new WinPoint(600, 600), new WinPoint(700, 600), new WinPoint(800, 600));
+            fdf = File.ReadAllText(Path.Combine(folder, "client", "u1", "42.fdf"));
+            Assert.Equal(4, fdf.Split(new[] { "/InkList" }, StringSplitOptions.None).Length - 1);
         }
 
         [Fact]
