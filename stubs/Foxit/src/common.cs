@@ -124,47 +124,16 @@ namespace foxit.common
 
     public class Renderer
     {
-        private readonly System.Drawing.Bitmap bitmap_;
-
         public Renderer(System.Drawing.Bitmap bitmap, bool is_rgb_order)
         {
-            bitmap_ = bitmap;
         }
 
         /// <summary>
-        /// Draws the page's annotations through the matrix: visible Screen images and Ink strokes.
-        /// The page content is not rendered. Rendering finishes at once, so no Progressive is returned.
+        /// The renderer is not rebuilt: nothing is drawn, so the page stays the blank bitmap of its
+        /// size. Rendering finishes at once, so no Progressive is returned.
         /// </summary>
         public Progressive StartRender(PDFPage page, Matrix2D matrix, PauseCallback pause)
         {
-            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap_))
-            {
-                foreach (Annot.State state in page.state_.GetAnnots())
-                {
-                    Annot annot = new Annot(state);
-                    if (state.type_ == Annot.Type.e_AnnotScreen && state.image_ != null && state.GetOpacity() > 0)
-                    {
-                        RectF rect = annot.GetRect();
-                        matrix.TransformRect(rect);
-                        g.DrawImage(state.image_, rect.left, rect.bottom, rect.right - rect.left, rect.top - rect.bottom);
-                    }
-                    else if (state.type_ == Annot.Type.e_Ink)
-                    {
-                        Path ink = new Ink(annot).GetInkList();
-                        var pen = new System.Drawing.Pen(System.Drawing.Color.FromArgb(annot.GetBorderColor()), annot.GetBorderInfo().width * System.Math.Abs(matrix.a + matrix.b));
-                        for (int i = 1; i < ink.GetPointCount(); i++)
-                        {
-                            if (ink.moves_[i])
-                                continue;
-                            float x0 = ink.points_[i - 1].x, y0 = ink.points_[i - 1].y, x1 = ink.points_[i].x, y1 = ink.points_[i].y;
-                            matrix.TransformPoint(ref x0, ref y0);
-                            matrix.TransformPoint(ref x1, ref y1);
-                            g.DrawLine(pen, x0, y0, x1, y1);
-                        }
-                        pen.Dispose();
-                    }
-                }
-            }
             return null;
         }
     }
