@@ -148,7 +148,6 @@ namespace foxit.pdf.annots
             internal readonly Type type_;
             internal readonly PdfDictionary dict_;
             internal readonly int page_index_;
-            internal System.Drawing.Bitmap image_;
 
             internal State(PdfDictionary dict, int page_index)
             {
@@ -194,7 +193,6 @@ namespace foxit.pdf.annots
 
         public void SetImage(Image image, int frame_index, int compress)
         {
-            state_.image_ = image.frames_[frame_index];
         }
 
         public void SetTitle(string title)

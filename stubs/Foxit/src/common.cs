@@ -25,17 +25,17 @@ namespace foxit.common
         e_Rotation270 = 3
     }
 
+    /// <summary>
+    /// An icon image; nothing draws it, as the renderer is not rebuilt.
+    /// </summary>
     public class Image
     {
-        internal List<System.Drawing.Bitmap> frames_ = new List<System.Drawing.Bitmap>();
-
         public Image()
         {
         }
 
         public bool AddFrame(System.Drawing.Bitmap bitmap)
         {
-            frames_.Add(bitmap);
             return true;
         }
     }
