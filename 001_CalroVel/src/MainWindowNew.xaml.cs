@@ -1,4 +1,9 @@
+using System.IO;
 using System.Windows;
+using BookReader.WPF;
+using BookReader.WPF.Entity;
+using CalroVel.Dialog;
+using CalroVel.Entity;
 using CalroVel.Utils;
 
 namespace CalroVel
@@ -12,7 +17,70 @@ namespace CalroVel
 
         public MainWindowNew()
         {
+            InitializeComponent();
             Instance = this;
+            myQuestion.OnReportEvent += Panel_OnReportEvent;
+            myCollection.OnReportEvent += Panel_OnReportEvent;
+        }
+
+        /// <summary>
+        /// Shows the panel of the clicked tab; a panel loads its list when it becomes visible.
+        /// </summary>
+        private void Tab_Click(object sender, RoutedEventArgs e)
+        {
+            myQuestion.Visibility = sender == QuestionTab ? Visibility.Visible : Visibility.Collapsed;
+            myCollection.Visibility = sender == CollectionTab ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// "其它原因": the report text is asked for in the report dialog.
+        /// </summary>
+        private void Panel_OnReportEvent(string questionId, string replyId, string reportType)
+        {
+            ReportDialog reportDialog = dialogHandler.GetReportDialog();
+            reportDialog.OnSubmit = message =>
+            {
+                ReportRequest(questionId, replyId, message, reportType);
+                reportDialog.Close();
+            };
+            dialogHandler.Show();
+        }
+
+        /// <summary>
+        /// ShareArea is a Window, so it is opened here rather than through the DialogHandler.
+        /// </summary>
+        private void ShareArea_Click(object sender, RoutedEventArgs e)
+        {
+            ShareArea shareArea = new ShareArea() { Owner = this };
+            shareArea.Init();
+            shareArea.ShowDialog();
+        }
+
+        private void OpenBook_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog fileDialog = new Microsoft.Win32.OpenFileDialog();
+            fileDialog.Filter = "PDF|*.pdf";
+            if (fileDialog.ShowDialog(this) == true)
+            {
+                OpenBook(fileDialog.FileName);
+            }
+        }
+
+        /// <summary>
+        /// Opens the reader on a book file; the reader hides this window while it is open.
+        /// </summary>
+        public void OpenBook(string bookPath)
+        {
+            var user = GlobalData.UserInfo;
+            BookReader.WPF.MainWindow reader = new BookReader.WPF.MainWindow()
+            {
+                BookInfo = new BookInfo() { FullName = bookPath, BookName = Path.GetFileNameWithoutExtension(bookPath) },
+                UserInfo = new BookReader.WPF.Entity.UserInfo() { Id = user.Uuid, UserName = user.UserName, Type = user.UserType.ToString() },
+                openWay = OpenWay.数字教材,
+                StartIndex = 0,
+                dlgSetOwnerVisibility = state => Visibility = state
+            };
+            reader.Show();
         }
 
         /// <summary>
