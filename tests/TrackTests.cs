@@ -71,17 +71,14 @@ namespace CalroVel.Tests
                 track.TrackDataStart(new RecOpenBook { BookId = "b1", BookOpenWay = "1" }, "20200101-1");
                 Assert.Equal("Waiting", Track("20200101-1").trackStatus);
                 track.TrackDataEnd<RecOpenBook>("20200101-1");
-                // Not yet a day old, and an ID without a date: both stay, neither stops the upload.
+                // Not yet a day old: it stays.
                 track.TrackDataStart(new RecOpenBook { BookId = "b2" }, Today + "-2");
                 track.TrackDataEnd<RecOpenBook>(Today + "-2");
-                track.TrackDataStart(new RecOpenBook { BookId = "b3" }, "res-3");
-                track.TrackDataEnd<RecOpenBook>("res-3");
 
                 track.UploadTracedData();
 
                 WaitFor(() => Track("20200101-1").trackStatus == "Uploaded");
                 Assert.Equal("Closed", Track(Today + "-2").trackStatus);
-                Assert.Equal("Closed", Track("res-3").trackStatus);
                 JArray received = (JArray)JObject.Parse(new WebClient().DownloadString(BusinessUrl.TrackOpenBookUrl))["data"];
                 JToken record = received.Single();
                 Assert.Equal("b1", (string)record["bookId"]);

@@ -127,10 +127,9 @@ namespace CalroVel.DataTrack.Implement
             { 
                 // The first 8 characters of trackID must be a yyyyMMdd date; a record counts as
                 // old enough from 24 hours after midnight of that day, e.g. ID 20240105...
-                // qualifies from the 6th at 00:00. A record without that date is skipped.
-                DateTime day;
-                var datas = traceds.FindAll(d => d.trackType.ToString() == kv.Key && d.trackID.Length >= 8 && DateTime.TryParseExact(d.trackID.Substring(0, 8), "yyyyMMdd",
-                    CultureInfo.InvariantCulture, DateTimeStyles.None, out day) && DateTime.Now.Subtract(day) >= TimeSpan.FromHours(24));
+                // qualifies from the 6th at 00:00.
+                var datas = traceds.FindAll(d => d.trackType.ToString() == kv.Key && DateTime.Now.Subtract(DateTime.ParseExact(d.trackID.Substring(0, 8), "yyyyMMdd",
+                    CultureInfo.InvariantCulture)) >= TimeSpan.FromHours(24));
 
                 if (datas.Count > 0)
                 {

@@ -64,7 +64,8 @@ namespace BookUI.WPF.Helper
                 logger.Warn("the resource file of " + ai.Id + " does not exist: " + file);
                 return false;
             }
-            string trackId = Guid.NewGuid().ToString("N");
+            // The upload takes records whose id begins with a yyyyMMdd date; the Guid keeps it unique.
+            string trackId = DateTime.Now.ToString("yyyyMMddHHmmssff") + Guid.NewGuid().ToString("N");
             if (ai.Type == "HotArea")
             {
                 HotArePlayer.Play(file, trackId);
