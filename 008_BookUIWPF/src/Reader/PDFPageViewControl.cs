@@ -262,6 +262,11 @@ namespace BookUI.WPF.Reader
             }
             AnnotInfoUtil.Instance.Load(GetBookFolder(), Platform, user);
             util.SetVisiblePage();
+            // ink.Reload clears only the shown pages before it reads the FDF into every page.
+            for (int i = 0; i < util.GetPageCount(); i++)
+            {
+                ink.ClearInk(false, i);
+            }
             ink.Reload();
             RenderPage();
         }
