@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using BookReader.WPF;
@@ -67,17 +68,19 @@ namespace CalroVel
         }
 
         /// <summary>
-        /// Opens the reader on a book file; the reader hides this window while it is open.
+        /// Opens the reader on a book file, at the page this user left it; the reader hides this
+        /// window while it is open. The shell holds no class list, so the reader gets an empty one.
         /// </summary>
         public void OpenBook(string bookPath)
         {
             var user = GlobalData.UserInfo;
+            BookCore.Util.AnnotInfoUtil.Instance.Load(BookCore.Util.Util.GetBookFolderByBookFile(bookPath), "pc", user.UserName);
             BookReader.WPF.MainWindow reader = new BookReader.WPF.MainWindow()
             {
                 BookInfo = new BookInfo() { FullName = bookPath, BookName = Path.GetFileNameWithoutExtension(bookPath) },
-                UserInfo = new BookReader.WPF.Entity.UserInfo() { Id = user.Uuid, UserName = user.UserName, Type = user.UserType.ToString() },
+                UserInfo = new BookReader.WPF.Entity.UserInfo() { Id = user.Uuid, UserName = user.UserName, Type = user.UserType.ToString(), GradeClasses = new List<GradeClass>() },
                 openWay = OpenWay.数字教材,
-                StartIndex = 0,
+                StartIndex = BookCore.Util.AnnotInfoUtil.Instance.GetPageIndex(),
                 dlgSetOwnerVisibility = state => Visibility = state
             };
             reader.Show();
