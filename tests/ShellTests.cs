@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using CalroVel.Utils;
 using CalroVel.Utils.FormDataReq;
 using Newtonsoft.Json;
@@ -84,7 +85,9 @@ namespace CalroVel.Tests
         public void AnAnswerWithPicturesPostedAsAFormJoinsTheReplies()
         {
             string picture = Path.Combine(Path.GetTempPath(), "calrovel-shell-" + Guid.NewGuid().ToString("N") + ".png");
-            File.WriteAllBytes(picture, new byte[] { 137, 80, 78, 71 });
+            // Not UTF-8 text: the picture must come back byte for byte.
+            byte[] bytes = { 137, 80, 78, 71, 13, 10, 26, 10, 0, 255 };
+            File.WriteAllBytes(picture, bytes);
             try
             {
                 using (new StubServer(ServerCollection.Port))
@@ -99,7 +102,9 @@ namespace CalroVel.Tests
                     var replies = Replies(null).Body.ReplyList;
                     Assert.Equal(3, replies.TotalElements);
                     Assert.Equal("答案", replies.Content[0].BookQuestionImg.ReplyContent);
-                    Assert.EndsWith("/" + Path.GetFileName(picture), replies.Content[0].ImgPath.Single());
+                    string url = replies.Content[0].ImgPath.Single();
+                    Assert.EndsWith("/" + Path.GetFileName(picture), url);
+                    Assert.Equal(bytes, new WebClient().DownloadData(url));
                 }
             }
             finally

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
@@ -79,6 +80,17 @@ namespace Stubs.Server
         /// <summary>
         /// The fields of every request these calls read.
         /// </summary>
+        /// <summary>
+        /// One part of a multipart/form-data body: Key is its name, Value a field's text or a file's
+        /// name, Data its bytes.
+        /// </summary>
+        class FormPart
+        {
+            public string Key;
+            public string Value;
+            public byte[] Data;
+        }
+
         class ShellRequest
         {
             public string QuestionType;
@@ -120,23 +132,26 @@ namespace Stubs.Server
         }
 
         /// <summary>
-        /// The parts of a multipart/form-data body as (name, value); a file part gives its file name.
+        /// The parts of a multipart/form-data body.
         /// </summary>
-        private static List<KeyValuePair<string, string>> ReadForm(Call call)
+        private static List<FormPart> ReadForm(Call call)
         {
+            // Latin-1 turns each byte into one char and back, so a file's bytes are cut out unchanged.
+            Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
             string boundary = "--" + call.Headers["Content-Type"].Split(new[] { "boundary=" }, StringSplitOptions.None)[1];
-            var form = new List<KeyValuePair<string, string>>();
-            foreach (string part in call.Body.Split(new[] { boundary }, StringSplitOptions.None))
+            var form = new List<FormPart>();
+            foreach (string part in latin1.GetString(call.Data).Split(new[] { boundary }, StringSplitOptions.None))
             {
                 int split = part.IndexOf("\r\n\r\n");
                 if (split < 0)
                 {
                     continue;
                 }
-                string head = part.Substring(0, split);
+                string head = Encoding.UTF8.GetString(latin1.GetBytes(part.Substring(0, split)));
+                byte[] data = latin1.GetBytes(part.Substring(split + 4, part.Length - split - 6));
                 Match file = Regex.Match(head, "filename=\"([^\"]*)\"");
-                string value = file.Success ? file.Groups[1].Value : part.Substring(split + 4, part.Length - split - 6);
-                form.Add(new KeyValuePair<string, string>(Regex.Match(head, " name=\"([^\"]*)\"").Groups[1].Value, value));
+                string value = file.Success ? file.Groups[1].Value : Encoding.UTF8.GetString(data);
+                form.Add(new FormPart { Key = Regex.Match(head, " name=\"([^\"]*)\"").Groups[1].Value, Value = value, Data = data });
             }
             return form;
         }
@@ -197,8 +212,8 @@ namespace Stubs.Server
                 }).ToList();
                 return Rest(new { replyList = new { totalElements = q.Replies.Count, content } });
             });
-            // An answer with pictures (multipart: questionId, replyContent, files). The pictures are
-            // listed under this server's /files/ but their bytes are not kept.
+            // An answer with pictures (multipart: questionId, replyContent, files). Each picture is
+            // listed under this server's /files/, where a GET answers its bytes.
             Map("POST", api + "newAddQuestionReply", call =>
             {
                 var form = ReadForm(call);
@@ -208,7 +223,12 @@ namespace Stubs.Server
                     return NotFound("question");
                 }
                 var reply = NewReply(form.FirstOrDefault(o => o.Key == "replyContent").Value);
-                reply.ImgPath.AddRange(form.Where(o => o.Key == "files").Select(o => "http://" + call.Headers["Host"] + "/files/" + reply.ReplyId + "/" + o.Value));
+                foreach (FormPart file in form.Where(o => o.Key == "files"))
+                {
+                    string url = "http://" + call.Headers["Host"] + "/files/" + reply.ReplyId + "/" + file.Value;
+                    reply.ImgPath.Add(url);
+                    Map("GET", PathOf(url), c => file.Data);
+                }
                 q.Replies.Add(reply);
                 return Rest(null);
             });

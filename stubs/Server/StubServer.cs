@@ -29,6 +29,10 @@ namespace Stubs.Server
         public string Path;
         public NameValueCollection Query;
         public NameValueCollection Headers;
+        /// <summary>
+        /// The body as it came, and as UTF-8 text.
+        /// </summary>
+        public byte[] Data;
         public string Body;
 
         public T Read<T>()
@@ -66,7 +70,8 @@ namespace Stubs.Server
         }
 
         /// <summary>
-        /// A handler's result is written as JSON (a string as it is); an unset path is skipped.
+        /// A handler's result is written as JSON (a string as it is, a byte[] as a file); an unset
+        /// path is skipped.
         /// </summary>
         public void Map(string method, string path, Func<Call, object> handler)
         {
@@ -110,7 +115,8 @@ namespace Stubs.Server
         private void Handle(HttpListenerContext ctx)
         {
             int status = 200;
-            string answer;
+            string answer = null;
+            byte[] file = null;
             try
             {
                 var call = new Call
@@ -120,10 +126,12 @@ namespace Stubs.Server
                     Query = ctx.Request.QueryString,
                     Headers = ctx.Request.Headers,
                 };
-                using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8))
+                using (var data = new MemoryStream())
                 {
-                    call.Body = reader.ReadToEnd();
+                    ctx.Request.InputStream.CopyTo(data);
+                    call.Data = data.ToArray();
                 }
+                call.Body = Encoding.UTF8.GetString(call.Data);
                 string key = call.Method + " " + call.Path;
                 Func<Call, object> handler;
                 if (!routes.TryGetValue(key, out handler))
@@ -138,7 +146,11 @@ namespace Stubs.Server
                 else
                 {
                     object result = handler(call);
-                    answer = result as string ?? JsonConvert.SerializeObject(result);
+                    file = result as byte[];
+                    if (file == null)
+                    {
+                        answer = result as string ?? JsonConvert.SerializeObject(result);
+                    }
                 }
             }
             catch (Exception ex)
@@ -148,9 +160,9 @@ namespace Stubs.Server
             }
             try
             {
-                byte[] bytes = Encoding.UTF8.GetBytes(answer);
+                byte[] bytes = file ?? Encoding.UTF8.GetBytes(answer);
                 ctx.Response.StatusCode = status;
-                ctx.Response.ContentType = "application/json;charset=UTF-8";
+                ctx.Response.ContentType = file != null ? "application/octet-stream" : "application/json;charset=UTF-8";
                 ctx.Response.ContentLength64 = bytes.Length;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();

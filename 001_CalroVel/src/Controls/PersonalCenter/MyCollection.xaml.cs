@@ -1034,6 +1034,8 @@ namespace CalroVel.Controls.PersonalCenter
                 LoadQuestionInfo();
                 // Drops queued downloads left in the queue.
                 ClearStack();
+                // ClearData's sort reset may have paged the old question's replies.
+                replyPage = 0;
                 LoadReplyList();
                 if (ReplayBody.Visibility != Visibility.Visible)
                 {
@@ -1252,7 +1254,7 @@ namespace CalroVel.Controls.PersonalCenter
 
                 if (offYOld == offsetY)
                 {
-                    LoadReplyList(null, null, false);
+                    LoadReplyList(null, (replySort.SelectedItem as ComboBoxItem)?.Tag?.ToString(), false);
                 }
             }
         }

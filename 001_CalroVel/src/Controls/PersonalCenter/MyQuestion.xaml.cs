@@ -1216,6 +1216,8 @@ namespace CalroVel.Controls.PersonalCenter
                 // Pending avatar and picture downloads for the old question are dropped, then the
                 // new reply rows queue their own.
                 ClearStack();
+                // ClearData's sort reset may have paged the old question's replies.
+                replyPage = 0;
                 LoadReplyList(null, null, true);
                 if (ReplayBody.Visibility != Visibility.Visible)
                 {
@@ -1543,7 +1545,7 @@ namespace CalroVel.Controls.PersonalCenter
                 offsetY = Math.Floor(new decimal(scrollViewer.VerticalOffset));
                 if (old_offsetY == offsetY)
                 {
-                    LoadReplyList(sortway:null,IsReload:false);
+                    LoadReplyList(sortway:(replySort.SelectedItem as ComboBoxItem)?.Tag?.ToString(),IsReload:false);
                 }
             }
         }
