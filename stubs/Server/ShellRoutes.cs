@@ -78,9 +78,6 @@ namespace Stubs.Server
         }
 
         /// <summary>
-        /// The fields of every request these calls read.
-        /// </summary>
-        /// <summary>
         /// One part of a multipart/form-data body: Key is its name, Value a field's text or a file's
         /// name, Data its bytes.
         /// </summary>
@@ -91,6 +88,9 @@ namespace Stubs.Server
             public byte[] Data;
         }
 
+        /// <summary>
+        /// The fields of every request these calls read.
+        /// </summary>
         class ShellRequest
         {
             public string QuestionType;
