@@ -169,7 +169,7 @@ namespace Util.DB.Dao
             catch (Exception ex)
             {
                 msg = ex.Message;
-                logger.Error("sql_ListByUserIdAndBookIds:", strSql, " sqlSugarClient.SqlQuery<UserBook> error:", ex.Message);
+                logger.Error("sql_ListByUserIdAndBookIds:{0} sqlSugarClient.SqlQuery<UserBook> error:{1}", strSql, ex.Message);
                 return false;
             }
         }

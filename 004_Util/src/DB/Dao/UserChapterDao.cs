@@ -124,7 +124,7 @@ namespace Util.DB.Dao
             catch (Exception ex)
             {
                 msg = ex.Message;
-                logger.Error("sql_DeleteByUserAndBook:", strSql, " sqlSugarClient.ExecuteCommand error:", ex.Message);
+                logger.Error("sql_DeleteByUserAndBook:{0} sqlSugarClient.ExecuteCommand error:{1}", strSql, ex.Message);
                 return false;
             }
         }
@@ -178,7 +178,7 @@ namespace Util.DB.Dao
             catch (Exception ex)
             {
                 msg = ex.Message;
-                logger.Error("sql_ListByUserAndBook:", strSql, " sqlSugarClient.SqlQuery<UserChapter> error:", ex.Message);
+                logger.Error("sql_ListByUserAndBook:{0} sqlSugarClient.SqlQuery<UserChapter> error:{1}", strSql, ex.Message);
                 return false;
             }
         }
