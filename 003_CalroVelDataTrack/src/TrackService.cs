@@ -157,7 +157,7 @@ namespace CalroVel.DataTrack
                 DBEngine.dataTrackDao.DeleteByStatus(TrackStatus.Uploaded);
                 logger.Info("开始上传埋点数据...");
                 imp.UploadTackedData();
-            });
+            }).ContinueWith(t => logger.Error(t.Exception), System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
     }
 }
