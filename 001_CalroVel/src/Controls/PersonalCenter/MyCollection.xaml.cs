@@ -1434,8 +1434,9 @@ namespace CalroVel.Controls.PersonalCenter
 
         private void LoadLocalImage(Image img, string FileName)
         {
-            // Images with no parent are skipped and stay as they are.
-            if (img == null || img.Parent == null)
+            // Images with no parent are skipped and stay as they are. This runs on the download
+            // thread, so Parent is read on the image's own thread.
+            if (img == null || img.Dispatcher.Invoke(() => img.Parent) == null)
             {
                 return;
             }

@@ -1743,7 +1743,8 @@ namespace CalroVel.Controls.PersonalCenter
         private void LoadLocalImage(Image img, string FileName)
         {
             // An image without a parent has been removed from the view, so nothing is loaded.
-            if (img == null || img.Parent == null)
+            // This runs on the download thread, so Parent is read on the image's own thread.
+            if (img == null || img.Dispatcher.Invoke(() => img.Parent) == null)
             {
                 return;
             }
