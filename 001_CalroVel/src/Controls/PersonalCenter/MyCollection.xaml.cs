@@ -1031,9 +1031,9 @@ namespace CalroVel.Controls.PersonalCenter
                 // loads.
                 this.ClearData();
                 selQuestion = selQuestionInfo.QuestionId;
-                LoadQuestionInfo();
-                // Drops queued downloads left in the queue.
+                // Drops queued downloads left in the queue, before the new question queues its own.
                 ClearStack();
+                LoadQuestionInfo();
                 // ClearData's sort reset may have paged the old question's replies.
                 replyPage = 0;
                 LoadReplyList();

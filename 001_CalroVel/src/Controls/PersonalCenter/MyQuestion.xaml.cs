@@ -1212,10 +1212,10 @@ namespace CalroVel.Controls.PersonalCenter
             {
                 ClearData();
                 selQuestion = selQuestionInfo.BookQuestionImg.Uuid;
-                LoadQuestionInfo();
                 // Pending avatar and picture downloads for the old question are dropped, then the
-                // new reply rows queue their own.
+                // new question and its reply rows queue their own.
                 ClearStack();
+                LoadQuestionInfo();
                 // ClearData's sort reset may have paged the old question's replies.
                 replyPage = 0;
                 LoadReplyList(null, null, true);
