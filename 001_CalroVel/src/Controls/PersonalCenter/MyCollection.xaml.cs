@@ -1027,14 +1027,15 @@ namespace CalroVel.Controls.PersonalCenter
             selQuestionInfo = item.DataContext as Models.MyCollection.GetCollectionList.Response.Content;
             if (selQuestionInfo != null)
             {
+                // Set before ClearData, whose sort reset can load the selected question's replies.
+                selQuestion = selQuestionInfo.QuestionId;
                 // ClearData resets the page number and the answer form before the new question
                 // loads.
                 this.ClearData();
-                selQuestion = selQuestionInfo.QuestionId;
                 // Drops queued downloads left in the queue, before the new question queues its own.
                 ClearStack();
                 LoadQuestionInfo();
-                // ClearData's sort reset may have paged the old question's replies.
+                // ClearData's sort reset may have paged the replies already.
                 replyPage = 0;
                 LoadReplyList();
                 if (ReplayBody.Visibility != Visibility.Visible)

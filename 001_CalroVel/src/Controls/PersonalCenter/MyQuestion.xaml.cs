@@ -1210,13 +1210,14 @@ namespace CalroVel.Controls.PersonalCenter
             selQuestionInfo = (sender as QuestionListBoxItem).DataContext as Models.MyQuestionAndReply.List.Response.Content;
             if (selQuestionInfo != null)
             {
-                ClearData();
+                // Set before ClearData, whose sort reset can load the selected question's replies.
                 selQuestion = selQuestionInfo.BookQuestionImg.Uuid;
+                ClearData();
                 // Pending avatar and picture downloads for the old question are dropped, then the
                 // new question and its reply rows queue their own.
                 ClearStack();
                 LoadQuestionInfo();
-                // ClearData's sort reset may have paged the old question's replies.
+                // ClearData's sort reset may have paged the replies already.
                 replyPage = 0;
                 LoadReplyList(null, null, true);
                 if (ReplayBody.Visibility != Visibility.Visible)
