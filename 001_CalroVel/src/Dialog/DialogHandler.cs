@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Windows;
 using System.Windows.Controls;
 using BookReader.WPF.Dialog;
 
@@ -55,8 +56,16 @@ namespace CalroVel.Dialog
             // namespace; the lookup ignores case and throws when none is found.
             var result = Activator.CreateInstance(Type.GetType(GetType().Namespace + "." + Enum.GetName(typeof(Dialog), dialog), true, true));
             DialogCollection.Add(dialog, result as DialogControl);
-            // A result that is not a UserControl is added as null here.
-            Body.Children.Add(result as UserControl);
+            // A Window (ShareArea) stays out of Body; once closed it cannot be shown again, so
+            // closing drops it and the next request builds a new one.
+            if (result is Window window)
+            {
+                window.Closed += (sender, e) => DialogCollection.Remove(dialog);
+            }
+            else
+            {
+                Body.Children.Add(result as UserControl);
+            }
             return result as DialogControl;
         }
 
