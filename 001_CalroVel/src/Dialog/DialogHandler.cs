@@ -71,6 +71,12 @@ namespace CalroVel.Dialog
 
         public void Show()
         {
+            // A Window (ShareArea) is shown modally, as its host does, since it sets DialogResult.
+            if (dialog is Window window)
+            {
+                window.ShowDialog();
+                return;
+            }
             dialog?.Show();
         }
 
