@@ -236,12 +236,12 @@ namespace CalroVel.Controls.PersonalCenter
                         question_list.Items.Add(listBoxItem);
                     }
                     // If the previously selected question is no longer in the list, the selection
-                    // falls back to the first entry of the response.
+                    // falls back to the first listed entry, or to none when nothing is listed.
                     if (!isSelected)
                     {
-                        selQuestionInfo = collectionList.Body.Map.Content[0];
-                        selQuestion = selQuestionInfo.QuestionId;
-                        var item = question_list.Items[0] as QuestionListBoxItem;
+                        var item = question_list.Items.Count > 0 ? question_list.Items[0] as QuestionListBoxItem : null;
+                        selQuestionInfo = item?.DataContext as Content;
+                        selQuestion = selQuestionInfo?.QuestionId;
                         if (item != null)
                         {
                             item.IsSelected = true;

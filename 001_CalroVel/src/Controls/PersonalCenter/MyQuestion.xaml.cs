@@ -313,13 +313,14 @@ namespace CalroVel.Controls.PersonalCenter
                         question_list.Items.Add(listItem);
                     }
                 }
-                // The earlier selection is gone from the new list, so the first item is selected
-                // instead.
+                // The earlier selection is gone from the new list, so the first listed item is
+                // selected instead, or none when nothing is listed.
                 if (!MarkLoad)
                 {
-                    selQuestionInfo = question_resp.Body.Page.Content[0];
-                    selQuestion = selQuestionInfo.BookQuestionImg.Uuid;
-                    if(question_list.Items[0] is QuestionListBoxItem firstItem)
+                    var firstItem = question_list.Items.Count > 0 ? question_list.Items[0] as QuestionListBoxItem : null;
+                    selQuestionInfo = firstItem?.DataContext as Models.MyQuestionAndReply.List.Response.Content;
+                    selQuestion = selQuestionInfo?.BookQuestionImg.Uuid;
+                    if(firstItem != null)
                     {
                         firstItem.IsSelected = true;
                     }
