@@ -157,7 +157,7 @@ namespace CalroVel.Dialog
                 // bookItems is filled through ref and only read after a true return.
                 if (!HttpEngine.BookShareApi.ListClean(ref bookItems, ref errmsg))
                 {
-                    logger.Error("Util.Http.HttpEngine.BookShareApi.ListClean return false", errmsg);
+                    logger.Error("Util.Http.HttpEngine.BookShareApi.ListClean return false " + errmsg);
                     return;
                 }
                 foreach (var item in bookItems)
@@ -179,7 +179,7 @@ namespace CalroVel.Dialog
                 if (!DBEngine.BookDao.ListByUser(DigiContext.CurrentUser.Uuid, 1, 10000, ref pageResult, ref errmsg))
                 {
 
-                    logger.Error("Util.DB.DBEngine.BookDao.ListByUser return false ", errmsg);
+                    logger.Error("Util.DB.DBEngine.BookDao.ListByUser return false " + errmsg);
                     return;
                 }
                 if (pageResult.Records == null || pageResult.Records.Count == 0)
