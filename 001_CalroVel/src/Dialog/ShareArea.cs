@@ -55,15 +55,17 @@ namespace CalroVel.Dialog
                 MessageBox.Show("请选择需要清理的书本", "提示", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;
             }
+            bool cleaned = true;
             if (DigiContext.CurrentUser.UserType == 1)
             {
                 foreach (var book in this.bookSelected)
                 {
-                    // A failed delete is logged and skipped, so the other books are still tried
-                    // and the dialog still reports success.
+                    // A failed delete is logged and skipped, so the other books are still tried;
+                    // the dialog then reports the failure.
                     if (!Util.Http.HttpEngine.BookShareApi.Delete(book.Key))
                     {
                         logger.Error("Util.Http.HttpEngine.BookShareApi.Delete return false");
+                        cleaned = false;
                         continue;
                     }
                 }
@@ -82,8 +84,8 @@ namespace CalroVel.Dialog
             }
             // DialogResult can only be set on a window opened with ShowDialog; setting it also
             // closes that window.
-            this.DialogResult = true;
-            Xceed.Wpf.Toolkit.MessageBox.Show(MainWindowNew.Instance, "清理成功。");
+            this.DialogResult = cleaned;
+            Xceed.Wpf.Toolkit.MessageBox.Show(MainWindowNew.Instance, cleaned ? "清理成功。" : "清理失败，请稍后再试。");
             Close();
         }
 
