@@ -380,21 +380,14 @@ namespace CalroVel.Controls.PersonalCenter
                     }
                     if (sortway != "1")
                     {
-                        // Newest first by CreateTime. If either date fails to parse, the error is
-                        // logged and -1 is returned, so a and b are treated as out of order.
+                        // Newest first by CreateTime. A missing or unparsable date counts as the
+                        // oldest, so the order stays consistent.
                         reply_response.Body.ReplyList.Content.Sort(delegate (GetMyReplyList.Response.Content a, GetMyReplyList.Response.Content b)
                         {
-                            try
-                            {
-                                DateTime dateA = DateTime.Parse(a.BookQuestionImg.CreateTime);
-                                DateTime dateB = DateTime.Parse(b.BookQuestionImg.CreateTime);
-                                return dateB.CompareTo(dateA);
-                            }
-                            catch (Exception ex)
-                            {
-                                logger.Error(ex);
-                            }
-                            return -1;
+                            DateTime dateA, dateB;
+                            DateTime.TryParse(a.BookQuestionImg.CreateTime, out dateA);
+                            DateTime.TryParse(b.BookQuestionImg.CreateTime, out dateB);
+                            return dateB.CompareTo(dateA);
                         });
                     }
                     else

@@ -519,17 +519,12 @@ namespace CalroVel.Controls.PersonalCenter
                         return question_resp.Body.ReplyList.TotalElements;
                     }
                     if (sortway!="1") {
-                        // Newest first. If either time fails to parse, the comparer returns -1 and
-                        // the error is logged.
+                        // Newest first. A missing or unparsable time counts as the oldest, so the
+                        // order stays consistent.
                         question_resp.Body.ReplyList.Content.Sort((a, b) => {
                             DateTime dt1, dt2;
-                            try {
-                                dt1 = DateTime.Parse(a.BookQuestionImg.CreateTime);
-                                dt2 = DateTime.Parse(b.BookQuestionImg.CreateTime);
-                            }catch(Exception e) {
-                                logger.Error(e);
-                                return -1;
-                            }
+                            DateTime.TryParse(a.BookQuestionImg.CreateTime, out dt1);
+                            DateTime.TryParse(b.BookQuestionImg.CreateTime, out dt2);
                             return dt2.CompareTo(dt1);
                         });
                     }
