@@ -1183,14 +1183,16 @@ namespace CalroVel.Controls.PersonalCenter
                         {
                             try
                             {
-                                var request1 = new GetMyReplyList.Request() { Uuid = id1, Page = replyPage, Size = replyPageSize };
+                                // The page the reply's row came from: the row (button row, its
+                                // grid, the reply view, the row) sits at index / page size.
+                                int page = replay_list.Children.IndexOf(((p.Parent as FrameworkElement).Parent as FrameworkElement).Parent as UIElement) / replyPageSize;
+                                var request1 = new GetMyReplyList.Request() { Uuid = id1, Page = page, Size = replyPageSize };
                                 GetMyReplyList.Response response1 = RestManager.CallRest<GetMyReplyList.Request, GetMyReplyList.Response>(request1, request1.RespType);
                                 if (response1 != null && response1.Code == 200)
                                 {
                                     if (response1.Body.ReplyList?.Content != null)
                                     {
-                                        // Matched by ReplyId. It is found only if the reply is on
-                                        // the page at the current replyPage.
+                                        // Matched by ReplyId on the page fetched for its row.
                                         var item = response1.Body.ReplyList.Content.Find(new Predicate<GetMyReplyList.Response.Content>(r => r.UserCheck?.ReplyId == replyId));
                                         if (item != null)
                                         {

@@ -1470,12 +1470,13 @@ namespace CalroVel.Controls.PersonalCenter
                         {
                             try
                             {
-                                // The page at the current cursor is fetched. A reply that is not
-                                // on that page is left unchanged.
+                                // The page the reply's row came from is fetched: the row (footer,
+                                // its grid, the content panel, the row) sits at index / page size.
+                                // A reply that is not on that page is left unchanged.
                                 var page_req = new Models.MyQuestionAndReply.GetMyReplyList.Request()
                                 {
                                     Uuid = id,
-                                    Page = replyPage,
+                                    Page = replay_list.Children.IndexOf(((p.Parent as FrameworkElement).Parent as FrameworkElement).Parent as UIElement) / replyPageSize,
                                     Size = replyPageSize,
                                 };
                                 var page_resp = RestManager.CallRest<Models.MyQuestionAndReply.GetMyReplyList.Request, Models.MyQuestionAndReply.GetMyReplyList.Response>(page_req, page_req.RespType);
