@@ -1331,13 +1331,16 @@ namespace CalroVel.Controls.PersonalCenter
                                     if (!File.Exists(cachedFile))
                                     {
                                         // A missing cache file is downloaded on a separate task so
-                                        // the queue loop keeps going. Afterwards the same image is
-                                        // queued again, and the next pass finds the file on disk
-                                        // and goes to LoadLocalImage.
+                                        // the queue loop keeps going. Once the file is there the
+                                        // same image is queued again, and the next pass finds the
+                                        // file on disk and goes to LoadLocalImage.
                                         System.Threading.Tasks.Task.Factory.StartNew(() =>
                                         {
                                             HttpDownloadFile(url, cachedFile);
-                                            ImageEnStack(img);
+                                            if (File.Exists(cachedFile))
+                                            {
+                                                ImageEnStack(img);
+                                            }
                                         });
                                     }
                                     else
@@ -1379,6 +1382,9 @@ namespace CalroVel.Controls.PersonalCenter
         /// <returns></returns>
         public string HttpDownloadFile(string url, string path)
         {
+            // Written to a file of its own and moved to path once complete, so a broken or
+            // concurrent download never leaves a partial file in the cache.
+            string part = path + "." + Guid.NewGuid().ToString("N");
             try
             {
                 // 设置参数
@@ -1391,7 +1397,7 @@ namespace CalroVel.Controls.PersonalCenter
                     using (Stream responseStream = response.GetResponseStream())
                     {
                         //创建本地文件写入流
-                        using (FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, System.IO.FileShare.ReadWrite))
+                        using (FileStream fileStream = new FileStream(part, FileMode.OpenOrCreate, FileAccess.Write, System.IO.FileShare.ReadWrite))
                         {
                             byte[] bArr = new byte[1024];
                             int size = responseStream.Read(bArr, 0, (int)bArr.Length);
@@ -1401,12 +1407,14 @@ namespace CalroVel.Controls.PersonalCenter
                                 size = responseStream.Read(bArr, 0, (int)bArr.Length);
                             }
                         }
+                        File.Move(part, path);
                     }
                 }
             }
             catch (IOException)
             {
-
+                // A broken read, or path already written by another download of the same URL.
+                File.Delete(part);
             }
             return path;
         }

@@ -1635,15 +1635,18 @@ namespace CalroVel.Controls.PersonalCenter
 
 
                                     // The download runs on a pool task and queues the image again
-                                    // afterwards. The next pass then finds the file and loads it
-                                    // from the cache.
+                                    // once the file is there. The next pass then finds the file and
+                                    // loads it from the cache.
                                     if (!File.Exists(cachedFile))
                                     {
                                         //下载
                                         Task.Factory.StartNew(() =>
                                         {
                                             HttpDownloadFile(url, cachedFile);
-                                            ImageEnStack(img);
+                                            if (File.Exists(cachedFile))
+                                            {
+                                                ImageEnStack(img);
+                                            }
                                         });
                                     }
                                     else//缓存加载
@@ -1676,11 +1679,13 @@ namespace CalroVel.Controls.PersonalCenter
             }
         }
         /// <summary>
-        /// Copies the response body to path in 1 KB chunks and returns path. An IOException, such
-        /// as two writers on one file, is swallowed and the file is treated as present.
+        /// Copies the response body to path in 1 KB chunks and returns path. The body goes to a file
+        /// of its own first and is moved to path once complete, so a broken or concurrent download
+        /// never leaves a partial file in the cache; an IOException drops that file.
         /// </summary>
         public string HttpDownloadFile(string url, string path)
         {
+            string part = path + "." + Guid.NewGuid().ToString("N");
             try
             {
                 var myReq = WebRequest.Create(url) as HttpWebRequest;
@@ -1689,9 +1694,9 @@ namespace CalroVel.Controls.PersonalCenter
                 myReq.KeepAlive = false;
                 using (Stream stream = (myReq.GetResponse() as HttpWebResponse).GetResponseStream())
                 {
-                    // OpenOrCreate with a shared write lets parallel downloads of one URL open the
-                    // same file.
-                    using (var fs = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write, System.IO.FileShare.ReadWrite))
+                    // Each download writes its own file, so parallel downloads of one URL do not
+                    // mix.
+                    using (var fs = new FileStream(part, FileMode.OpenOrCreate, FileAccess.Write, System.IO.FileShare.ReadWrite))
                     {
                         // FileMode 是如果文件不存在则创建文件，如果存在则打开文件。
                         byte[] buff = new byte[1024];
@@ -1702,6 +1707,7 @@ namespace CalroVel.Controls.PersonalCenter
                             read = stream.Read(buff, 0, buff.Length);
                         }
                     }
+                    File.Move(part, path);
 
                 }
             }
@@ -1709,6 +1715,8 @@ namespace CalroVel.Controls.PersonalCenter
             {
                 //多线程竞争写可能抛异常
                 //推断为已经存在
+                // A broken read lands here too; either way the unfinished file is dropped.
+                File.Delete(part);
             }
             return path;
         }
