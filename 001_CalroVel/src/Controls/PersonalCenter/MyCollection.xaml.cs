@@ -1096,7 +1096,11 @@ namespace CalroVel.Controls.PersonalCenter
         /// <param name="e"></param>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            this.StartImageQueue();
+            // Loaded comes again when the control is put back in the tree; one thread serves it.
+            if (Stacks == null)
+            {
+                this.StartImageQueue();
+            }
             replySort.SelectedIndex = 0;
         }
 

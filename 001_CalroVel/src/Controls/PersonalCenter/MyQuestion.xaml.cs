@@ -1283,12 +1283,15 @@ namespace CalroVel.Controls.PersonalCenter
         }
 
         /// <summary>
-        /// The download thread starts here, once per Loaded event, and the sort box selects time
-        /// order.
+        /// The download thread starts here, on the first Loaded event only (Loaded comes again
+        /// when the control is put back in the tree), and the sort box selects time order.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            StartImageQueue();
+            if (Stacks == null)
+            {
+                StartImageQueue();
+            }
             replySort.SelectedIndex = 0;
         }
 
