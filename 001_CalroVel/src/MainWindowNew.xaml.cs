@@ -48,7 +48,7 @@ namespace CalroVel
         }
 
         /// <summary>
-        /// ShareArea is a Window, so it is opened here rather than through the DialogHandler.
+        /// ShareArea is a Window of its own, opened here modally with this window as its owner.
         /// </summary>
         private void ShareArea_Click(object sender, RoutedEventArgs e)
         {

@@ -13,7 +13,8 @@ namespace CalroVel.Dialog
     {
         private DialogControl dialog;
         /// <summary>
-        /// One instance per Dialog value, created on first request and reused afterwards.
+        /// One instance per Dialog value, created on first request and reused afterwards (a
+        /// Window until it closes).
         /// </summary>
         private Dictionary<Dialog, DialogControl> DialogCollection;
         public DialogHandler()
