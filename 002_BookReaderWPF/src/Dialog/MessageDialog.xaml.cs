@@ -51,8 +51,9 @@ namespace BookReader.WPF.Dialog
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove requires the left button to be held. Calling it for another button throws
-            // InvalidOperationException.
-            this.DragMove();
+            // InvalidOperationException, so only a left press drags.
+            if (e.ChangedButton == MouseButton.Left)
+                this.DragMove();
         }
     }
 }
