@@ -2242,7 +2242,7 @@ namespace BookReader.WPF
             hWndSource.RemoveHook(MainWindowProc);
             if (this.pdfView != null)
             {
-                this.pdfView.resOpenHelper.HotArePlayer.Player_MediaEnded(null, null);
+                this.pdfView.resOpenHelper?.HotArePlayer.Player_MediaEnded(null, null);
                 this.pdfView.Release(); this.pdfView = null;
             }
             Util.SystemHelper.KillProcByName("GEPlayer");
