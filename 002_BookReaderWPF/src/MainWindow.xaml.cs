@@ -1569,6 +1569,13 @@ namespace BookReader.WPF
             catch (Exception ex)
             {
                 logger.Error(ex);
+                if (loading != null)
+                {
+                    loading.Close();
+                }
+                this.pdfView.Reload();
+                Controls.Toast.Show(MainCanvas, "导入资源失败！", System.Windows.HorizontalAlignment.Center, System.Windows.VerticalAlignment.Center);
+                return;
             }
             if (loading != null)
             {
