@@ -1637,7 +1637,7 @@ namespace BookReader.WPF
                 catch (Exception ex)
                 {
                     logger.Error(ex);
-                    break;
+                    throw;
                 }
             }
             var arr = outPutStream.ToArray();
