@@ -1559,8 +1559,8 @@ namespace BookReader.WPF
                                 {
                                     logger.Warn("the zip entry " + zipEntry.Name + " is outside the book folder");
                                 }
-                                zipEntry = zipInputStream.GetNextEntry();
                             }
+                            zipEntry = zipInputStream.GetNextEntry();
                         }
                        
                     }
