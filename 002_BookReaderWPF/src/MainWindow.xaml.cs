@@ -1441,13 +1441,14 @@ namespace BookReader.WPF
                                     logger.Warn(localFile + " does not exist");
                                     continue;
                                 }
+                                byte[] fileBytes = null;
                                 try
                                 {
-                                    byte[] fileBytes = System.IO.File.ReadAllBytes(localFile);
-                                    this.AddToZip(outPutStream, BookCore.Util.Util.GetSubResFilePath(this.pdfView.Platform, this.UserInfo.UserName, annotInfoName), fileBytes);
+                                    fileBytes = System.IO.File.ReadAllBytes(localFile);
                                 }
                                 catch (Exception ex)
-                                { logger.Error("zip read file error " + ex.Message); }
+                                { logger.Error("zip read file error " + ex.Message); continue; }
+                                this.AddToZip(outPutStream, BookCore.Util.Util.GetSubResFilePath(this.pdfView.Platform, this.UserInfo.UserName, annotInfoName), fileBytes);
                             }
                         }
 
@@ -1468,7 +1469,7 @@ namespace BookReader.WPF
                 ZipStream.PutNextEntry(entry);
                 ZipStream.Write(bytess, 0, bytess.Length);
             }
-            catch (Exception ex) { logger.Error(ex); }
+            catch (Exception ex) { logger.Error(ex); throw; }
         }
 
         //导入资源
