@@ -1172,6 +1172,14 @@ namespace BookReader.WPF
                     }));
                     
                 }
+                else
+                {
+                    this.Dispatcher.BeginInvoke((Action)(() =>
+                    {
+                        uploadLoading.Close();
+                        Controls.Toast.Show(MainCanvas, "同步到云端失败，请重试！", System.Windows.HorizontalAlignment.Center, System.Windows.VerticalAlignment.Center);
+                    }));
+                }
             }
             else
             {
