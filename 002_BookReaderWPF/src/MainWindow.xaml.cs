@@ -1225,7 +1225,7 @@ namespace BookReader.WPF
                 foreach (BookAsyncItem item in items)
                 {
                     if (item.Status == 1) continue;//删除的不处理
-                    if(item.Path.EndsWith(".")) //客户端添加的用于记录删除文件个数
+                    if(item.Path != null && item.Path.EndsWith(".")) //客户端添加的用于记录删除文件个数
                     {
                         continue;
                     }
