@@ -213,14 +213,16 @@ namespace BookReader.WPF.Dialog
                     ShareInfo.Text = "提交成功";
                     Invoke(() =>
                     {
-                        Close();
-                        OnSubmit?.Invoke(new TopicArgs()
+                        // Read before Close, which clears the text box and PicList.
+                        TopicArgs topic = new TopicArgs()
                         {
                             Page = 0,
                             Content = content.Text,
-                            Images = PicList,
+                            Images = PicList.ToList(),
                             Classes = selClass
-                        });
+                        };
+                        Close();
+                        OnSubmit?.Invoke(topic);
 
                     }, 2);
                 }, 1);
