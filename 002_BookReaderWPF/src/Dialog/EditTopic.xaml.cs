@@ -122,8 +122,8 @@ namespace BookReader.WPF.Dialog
         }
 
         /// <summary>
-        /// One checkbox per GradeClass, labelled with FullClassName. GradeClasses must be set
-        /// before the control loads.
+        /// One checkbox per GradeClass, labelled with FullClassName, its ClassId in DataContext for
+        /// GetSelectClass. GradeClasses must be set before the control loads.
         /// </summary>
         private void LoadClassInfo()
         {
@@ -133,7 +133,7 @@ namespace BookReader.WPF.Dialog
                 CheckBox cb = new CheckBox()
                 {
                     Content = gc.FullClassName,
-                    Tag = gc
+                    DataContext = gc.ClassId
                 };
                 class_list.Children.Add(cb);
             }

@@ -77,7 +77,7 @@ namespace BookReader.WPF.Dialog
                     CheckBox cb = new CheckBox()
                     {
                         Content = o.FullClassName,
-                        Tag = o,
+                        DataContext = o.ClassId,
                     };
                     class_list.Children.Add(cb);
                 }
