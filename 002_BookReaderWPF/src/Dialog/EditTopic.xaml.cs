@@ -202,6 +202,7 @@ namespace BookReader.WPF.Dialog
                 }
                 MainPage.Visibility = Visibility.Hidden;
                 LoadingPage.Visibility = Visibility.Visible;
+                timer.Start();
                 // The delayed steps wait on a separate thread and are then queued to the
                 // dispatcher, so every UI change runs on the UI thread.
                 Invoke(() =>
