@@ -25,10 +25,10 @@ namespace BookReader.WPF.Dialog
         /// </summary>
         private static readonly decimal MAXIMUM_SHARE_SIZE = 60 * 1024 * 1024;
         /// <summary>
-        /// Holds the Content text of each checked item. A duplicate name is stored twice, and
-        /// Remove takes out only one copy.
+        /// Holds the AnnotInfo (Tag) of each checked item, whose Size the 60 MB limit sums. The
+        /// boxes of one Pics entry share an AnnotInfo, and Remove takes out only one copy.
         /// </summary>
-        private List<string> SelectSources = new List<string>();
+        private List<AnnotInfo> SelectSources = new List<AnnotInfo>();
         /// <summary>
         /// Select-all boxes currently checked, kept so Close can uncheck them.
         /// </summary>
@@ -237,7 +237,7 @@ namespace BookReader.WPF.Dialog
                     return;
                 }
                 //判断是否超过60M
-                if (SelectSources.Sum(source => source?.Length) > MAXIMUM_SHARE_SIZE)
+                if (SelectSources.Sum(source => (decimal?)source?.Size) > MAXIMUM_SHARE_SIZE)
                 {
                     MessageDialog.Show("分享的资源最大不超出60MB");
                     return;
@@ -433,12 +433,10 @@ namespace BookReader.WPF.Dialog
             try
             {
                 CheckBox cb = sender as CheckBox;
-                // The label text is the key, so two items with the same label cannot be told apart
-                // on removal.
-                SelectSources.Add(cb.Content.ToString());
+                SelectSources.Add(cb.Tag as AnnotInfo);
 
                 // A null sum becomes 0.
-                decimal sum = SelectSources.Sum(source => source?.Length)??0 ;
+                decimal sum = SelectSources.Sum(source => (decimal?)source?.Size)??0 ;
                 // The count uses a custom pattern, so the number replaces the 0.
                 Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + ConvertHex(sum);
                 if (sum > MAXIMUM_SHARE_SIZE)
@@ -464,9 +462,9 @@ namespace BookReader.WPF.Dialog
                 CheckBox cb = sender as CheckBox;
 
 
-                SelectSources.Remove(cb.Content.ToString());
+                SelectSources.Remove(cb.Tag as AnnotInfo);
 
-                int? size = SelectSources.Sum(source => source?.Length);
+                decimal? size = SelectSources.Sum(source => (decimal?)source?.Size);
                 
                 Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + ConvertHex((decimal)size);
                 if (size > MAXIMUM_SHARE_SIZE)
