@@ -208,6 +208,8 @@ namespace BookReader.WPF.Dialog
             Resource_Item_02.Children.Clear();
             Resource_Item_03.Children.Clear();
             SelectSources.Clear();
+            Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + ConvertHex(0);
+            Select_Alarm.Visibility = Visibility.Collapsed;
         }
 
         /// <summary>
