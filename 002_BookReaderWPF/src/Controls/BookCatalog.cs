@@ -38,7 +38,7 @@ namespace BookReader.WPF.Controls
         public event CatalogSelectedChangedDelegate CatalogSelectedChanged;
 
         /// <summary>
-        /// Builds the whole visual tree in code: a bordered list box beside a 10-pixel canvas
+        /// Builds the whole visual tree in code: a bordered list box above a 10-pixel canvas
         /// holding a small V-shaped pointer.
         /// </summary>
         protected override void OnInitialized(EventArgs e)
@@ -50,7 +50,7 @@ namespace BookReader.WPF.Controls
             Color borderColor = ColorUtil.ToColor("#C6C7C7");
             StackPanel outterPanel = new StackPanel();
             outterPanel.Background = Brushes.Transparent;
-            outterPanel.Orientation = Orientation.Horizontal;
+            outterPanel.Orientation = Orientation.Vertical;
             Panel.SetZIndex(this, 9999);
             this.Child = outterPanel;
 
