@@ -61,7 +61,7 @@ namespace BookReader.WPF.Utils
             {
                 if (gradeBy > CaseList.Length - 1)
                 {
-                    value = CaseList[CaseList.Length - 1];
+                    return CaseList[CaseList.Length - 1];
                 }
                 else
                 {
