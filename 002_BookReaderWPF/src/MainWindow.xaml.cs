@@ -110,6 +110,7 @@ namespace BookReader.WPF
             this.pdfView.PencilWidth = 2f;
             this.pdfView.DpiX = (int)g.DpiX;
             this.pdfView.DpiY = (int)g.DpiY;
+            g.Dispose();
             //标注资源注册
             this.pdfView.AddOpenResDelegate("Mark", new OpenResDelegate(OpenRes));
           

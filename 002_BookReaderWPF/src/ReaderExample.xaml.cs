@@ -29,6 +29,7 @@ namespace BookReader.WPF
             view_control.Platform = "product";
             view_control.DpiX = (int)g.DpiX;
             view_control.DpiY = (int)g.DpiY;
+            g.Dispose();
             this.Loaded += MainWindow_Loaded;
         }
 
