@@ -736,6 +736,10 @@ namespace BookReader.WPF
             {
                 string[] strs = tag.Split('_');
                 tag = strs[0];
+                if (tag.Length == 3)
+                {
+                    tag = tag.Substring(1, 2); //隐藏状态的"011"对应子菜单spTool11
+                }
                 if (!int.TryParse(tag, out flag))
                 {
                     return;
