@@ -245,6 +245,7 @@ namespace BookReader.WPF
                 this.curMoveToolbarCopy.Width = this.curMoveToolbar.ActualWidth;
                 this.curMoveToolbarCopy.Height = this.curMoveToolbar.ActualHeight;
                 this.curMoveToolbarCopy.Tag = ((Image)sender).Tag;
+                this.curMoveToolbarCopy.PreviewMouseLeftButtonUp -= new MouseButtonEventHandler(spTool_MouseUp);
                 this.curMoveToolbarCopy.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(spTool_MouseUp);
                 double flag = Canvas.GetLeft(this.curMoveToolbar);
                 if (double.IsNaN(flag))
