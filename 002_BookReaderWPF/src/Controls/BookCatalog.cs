@@ -96,11 +96,14 @@ namespace BookReader.WPF.Controls
             PathFigure pathFigure = new PathFigure();
             pathFigure.IsClosed = false;
             pathFigure.IsFilled = true;
-            // Open path from (10,0) down to (17,10) and up to (24,0): a 14-wide, 10-high pointer;
-            // open so no line is drawn across its top.
-            pathFigure.StartPoint = new Point(10, 0);
+            // Open path along the box's bottom edge from (0,0), down from (10,0) to (17,10) and up
+            // to (24,0), a 14-wide, 10-high pointer, then on to (w,0); open so no line is drawn
+            // across the pointer's top.
+            pathFigure.StartPoint = new Point(0, 0);
+            pathFigure.Segments.Add(new LineSegment(new Point(10, 0), true));
             pathFigure.Segments.Add(new LineSegment(new Point(10 + 7, 0 + 10), true));
             pathFigure.Segments.Add(new LineSegment(new Point(10 + 7 + 7, 0), true));
+            pathFigure.Segments.Add(new LineSegment(new Point(w, 0), true));
             flagpath.Figures.Add(pathFigure);
             flagPath.Data = flagpath;
             flagCanvas.Children.Add(flagPath);
