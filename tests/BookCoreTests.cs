@@ -234,6 +234,26 @@ namespace CalroVel.Tests
             Assert.Equal(0, again.GetPage(0).GetPDFPage().GetAnnotCount());
         }
 
+        [Fact]
+        public void ARemovedResourceAddedAgainIsOnlyAddedAndAnotherBookStartsWithoutFlags()
+        {
+            AnnotInfoUtil.Instance.Load(folder, "pc", "u1");
+            // Removal is flagged by the resource's file name, which differs from its id.
+            var res = new AnnotInfo { Id = "r1", Name = "img/abc.png", Type = "Image", PageIndex = 1 };
+            AnnotInfoUtil.Instance.AddAnnotInfo(res);
+            AnnotInfoUtil.Instance.RemoveAnnotInfo("r1");
+            Assert.Equal(new[] { "abc" }, ReadJson<AnnotModifyInfo>("modified.json").RemovedIds);
+            AnnotInfoUtil.Instance.AddAnnotInfo(res);
+            Assert.Empty(ReadJson<AnnotModifyInfo>("modified.json").RemovedIds);
+            Assert.Equal(new[] { "r1" }, AnnotInfoUtil.Instance.GetAnnotModifyInfo().AddIds);
+
+            // A book whose user has no folder yet holds nothing to sync.
+            string otherBook = Path.Combine(folder, "other");
+            Directory.CreateDirectory(otherBook);
+            AnnotInfoUtil.Instance.Load(otherBook, "pc", "u1");
+            Assert.Empty(AnnotInfoUtil.Instance.GetAnnotModifyInfo().AddIds);
+        }
+
         private static void Stroke(PDFAnnotInkUtil ink, string tool, params WinPoint[] points)
         {
             ink.OnMouseDown(tool, points[0], new DocPoint(), 0);

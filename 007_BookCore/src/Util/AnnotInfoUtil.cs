@@ -130,11 +130,12 @@ namespace BookCore.Util
         /// <param name="ai"></param>
         public void AddAnnotInfo(AnnotInfo ai)
         {
-            // If an id is added again, it is first taken out of the removed ids so it is not
-            // reported as both removed and added.
-            if (annotModifyInfo.RemovedIds.Contains(ai.Id))
+            // If an annotation is added again, its name is first taken out of the removed names
+            // (see RemoveAnnotInfos) so it is not reported as both removed and added.
+            String removedName = Path.GetFileNameWithoutExtension(ai.Name);
+            if (annotModifyInfo.RemovedIds.Contains(removedName))
             {
-                annotModifyInfo.RemovedIds.Remove(ai.Id);
+                annotModifyInfo.RemovedIds.Remove(removedName);
             }
             // A duplicate id is ignored and nothing is saved.
             if (Exist(ai.Id))
@@ -337,12 +338,12 @@ namespace BookCore.Util
             try
             {
                 String result = File.ReadAllText(modifiedFile);
-                annotModifyInfo = JsonConvert.DeserializeObject<AnnotModifyInfo>(result);
+                annotModifyInfo = JsonConvert.DeserializeObject<AnnotModifyInfo>(result) ?? new AnnotModifyInfo();
             }
-            catch (FileNotFoundException)
+            catch (IOException e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
             {
-                // A missing flags file starts a fresh record. Other errors only log and keep
-                // whatever record was already in memory.
+                // A missing flags file or user folder starts a fresh record. Other errors only log
+                // and keep whatever record was already in memory.
                 logger.Info("当前书籍无Annot修改信息");                
                 annotModifyInfo = new AnnotModifyInfo();
             }
