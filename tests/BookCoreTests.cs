@@ -301,6 +301,16 @@ namespace CalroVel.Tests
             Assert.Equal(folder, BookUtil.GetBookFolderByBookFile(book));
             Assert.Equal("", BookUtil.GetBookFolderByBookFile(Path.Combine(folder, "none.pdf")));
             Assert.Equal("math", BookUtil.GetBookIdByBookName("math.v2.ebk"));
+            Assert.Equal("math", BookUtil.GetBookIdByBookName("/books/v1.2/math.v2.ebk"));
+        }
+
+        [Fact]
+        public void AResourceFileIsOpenedByItsPlainPath()
+        {
+            // Here the default application of an executable file is the file itself.
+            string tool = Path.Combine(folder, "tool");
+            File.Copy("/bin/true", tool);
+            Assert.Equal(0, BookUtil.OpenByDefaultApp(tool));
         }
     }
 }

@@ -55,9 +55,9 @@ namespace BookCore.Util
             // Returns 0 when started, 1 when the file is missing and 2 when anything throws.
             try
             {
-                // TrimStart removes any leading run of the characters in that string, not only the
-                // exact prefix.
-                fileName = fileName.TrimStart(@"file:///".ToCharArray());
+                // Only the exact "file:///" prefix of a link is removed; a plain path stays as it is.
+                if (fileName.StartsWith(@"file:///"))
+                    fileName = fileName.Substring(@"file:///".Length);
 
                 if (!File.Exists(fileName))
                 {
@@ -220,16 +220,16 @@ namespace BookCore.Util
                 return "";
             String bookId = "";
             String bookFileName = System.IO.Path.GetFileName(bookName);
-            // Everything before the first dot is the id, so "math.v2.ebk" gives "math". A leading
-            // dot or no dot keeps the whole name.
-            int i = bookName.IndexOf(".");
+            // Everything of the file name before its first dot is the id, so "math.v2.ebk" or
+            // "d:/v1.2/math.v2.ebk" gives "math". A leading dot or no dot keeps the whole name.
+            int i = bookFileName.IndexOf(".");
             if (i > 0)
             {
-                bookId = bookName.Substring(0, i);
+                bookId = bookFileName.Substring(0, i);
             }
             else
             {
-                bookId = bookName;
+                bookId = bookFileName;
             }
             return bookId;
         }
