@@ -40,10 +40,10 @@ namespace CalroVel.Tests
 
         /// <summary>
         /// Five pages 600 pt wide, 799.5 and 899.5 pt tall in turn (800 and 900 px at 72 dpi), book
-        /// pages 1-5 in chapters c1 and c2; bookmarks Ch1 (page 1, child Sec on page 2) and Ch2
-        /// (page 3); page 1 holds a product resource that opens a link when pressed.
+        /// pages 1-5 in chapters c1 and c2; bookmarks Ch1 (or firstTitle; page 1, child Sec on page 2)
+        /// and Ch2 (page 3); page 1 holds a product resource that opens a link when pressed.
         /// </summary>
-        private static void MakeBook(string path, string password)
+        private static void MakeBook(string path, string password, string firstTitle = "Ch1")
         {
             var doc = new PdfDocument();
             for (int i = 0; i < 5; i++)
@@ -54,7 +54,7 @@ namespace CalroVel.Tests
                 page.Elements.SetName("/pageIndex", "/" + (i + 1));
                 page.Elements.SetName("/chapterId", i < 3 ? "/c1" : "/c2");
             }
-            doc.Outlines.Add("Ch1", doc.Pages[1]).Outlines.Add("Sec", doc.Pages[2]);
+            doc.Outlines.Add(firstTitle, doc.Pages[1]).Outlines.Add("Sec", doc.Pages[2]);
             doc.Outlines.Add("Ch2", doc.Pages[3]);
 
             var link = new PdfDictionary(doc);
@@ -130,6 +130,29 @@ namespace CalroVel.Tests
         }
 
         [Fact]
+        public void AFailedOpenLeavesNoDocumentBehindAndEachBookShowsItsOwnCatalog()
+        {
+            PDFPageViewControlUtil view = Open(book);
+            Assert.Equal("Ch1", view.GetBookCatalog()[0].Title);
+
+            // A missing file releases the open book; opening that book again loads it anew.
+            Assert.False(view.OpenPDF(Path.Combine(folder, "none.pdf")));
+            Assert.True(view.OpenPDF(book));
+            Assert.Equal(5, view.PDFReaderDoc.GetPDFDocument().GetPageCount());
+
+            // A book that fails to load fails again when it is opened again.
+            string other = Path.Combine(folder, "bk02.pdf");
+            File.Copy(book, other);
+            Assert.False(view.OpenPDF(other));
+            Assert.False(view.OpenPDF(other));
+
+            string third = Path.Combine(folder, "bk03.pdf");
+            MakeBook(third, view.GetPdfPwd("bk03"), "Ch9");
+            Assert.True(view.OpenPDF(third));
+            Assert.Equal("Ch9", view.GetBookCatalog()[0].Title);
+        }
+
+        [Fact]
         public void PagesAreLaidOutInOneColumnWithAGapAboveEach()
         {
             var doc = new PDFReaderDoc();
@@ -153,6 +176,37 @@ namespace CalroVel.Tests
             doc.UpdatePDFPages(72, 72, foxit.common.Rotation.e_Rotation90, true);
             Assert.Equal(5 * 600.5f + 6 * 6, doc.GetRealHeight(1f));
             doc.Dispose();
+
+            // A book without pages has no height.
+            string body = "%PDF-1.4\n1 0 obj\n<< /Type /Catalog /Pages 2 0 R >>\nendobj\n2 0 obj\n<< /Type /Pages /Kids [] /Count 0 >>\nendobj\n";
+            string empty = Path.Combine(folder, "empty.pdf");
+            File.WriteAllText(empty, body + "xref\n0 3\n0000000000 65535 f \n" + body.IndexOf("1 0 obj").ToString("D10") + " 00000 n \n"
+                + body.IndexOf("2 0 obj").ToString("D10") + " 00000 n \ntrailer\n<< /Size 3 /Root 1 0 R >>\nstartxref\n" + body.Length + "\n%%EOF\n");
+            doc = new PDFReaderDoc();
+            Assert.Equal(foxit.common.ErrorCode.e_ErrSuccess, doc.LoadPDFDocument(empty));
+            doc.UpdatePDFPages(72, 72, foxit.common.Rotation.e_Rotation0, false);
+            Assert.Equal(0f, doc.GetPagesRealHeight(0, 1f));
+            doc.Dispose();
+        }
+
+        [Fact]
+        public void AtADpiRatioAboveOneThePageRectIsInDevicePixels()
+        {
+            PelbeLixContext.GraphicContext.DPIRatio = 1.5f;
+            try
+            {
+                // The 1600 x 900 view is 2400 x 1350 device pixels; the cover fits its height.
+                PDFPageViewControlUtil view = Open(book);
+                Assert.Equal(1350f / 800f, view.ZoomFactor, 4);
+                Rectangle rect = view.GetPageRect();
+                Assert.Equal(view.PageToDisplayInfoList[0].scroll_bar_x, rect.X);
+                Assert.Equal((int)(600.5f * view.ZoomFactor), rect.Width);
+                Assert.Equal(1350, rect.Height);
+            }
+            finally
+            {
+                PelbeLixContext.GraphicContext.DPIRatio = 1f;
+            }
         }
 
         [Fact]

@@ -364,7 +364,7 @@ namespace BookCore.PDF
             {
                 count = total_page_count_;
             }
-            else if (count <= 0)
+            if (count <= 0)
             {
                 return 0;
             }

@@ -224,7 +224,9 @@ namespace BookCore.Util
                     imageWidth = page.GetPageHeight() * zoom_factor;
                 }
                 Rectangle pageRect = new Rectangle(info.scroll_bar_x, info.scroll_bar_y, (int)imageWidth, (int)imageHeight);
-                Rectangle clientRange = new Rectangle((int)ClientRectangle.X, (int)ClientRectangle.Y, (int)ClientRectangle.Width, (int)ClientRectangle.Height);
+                // The page is laid out in device pixels, so the client range is too (ClientWidth and
+                // ClientHeight), as RenderPageByGE clips it.
+                Rectangle clientRange = new Rectangle((int)ClientRectangle.X, (int)ClientRectangle.Y, ClientWidth, ClientHeight);
                 if (pageRect.IntersectsWith(clientRange))
                 {
                     pageRect.Intersect(clientRange);
@@ -1164,6 +1166,7 @@ namespace BookCore.Util
                 if (temp != null)
                 {
                     temp.Dispose();
+                    PDFReaderDoc = null;
                 }
             }
             catch(Exception e)
@@ -1242,6 +1245,7 @@ namespace BookCore.Util
             annotLoadedIndex.Clear();
             zoom_factor_ = -1;
             originZoomFactor = -1;
+            catalogs = null;
             this.fileName = fileName;
             if (PDFReaderDoc != null)
             {
@@ -1260,6 +1264,8 @@ namespace BookCore.Util
             if (errorCode != ErrorCode.e_ErrSuccess)
             {
                 logger.Error("LoadPDFDocument error", fileName, errorCode.ToString());
+                PDFReaderDoc.Dispose();
+                PDFReaderDoc = null;
                 return false;
             }
             if (dpiX == 0 || dpiY == 0)
@@ -1519,8 +1525,8 @@ namespace BookCore.Util
         public List<Catalog> GetBookCatalog()
         {
             PDFDoc document = this.PDFReaderDoc.GetPDFDocument();
-            // The catalog is built once and cached. Later calls return the same list even though
-            // the bookmark handles are disposed after every call.
+            // The catalog is built once per opened document and cached. Later calls return the same
+            // list even though the bookmark handles are disposed after every call.
             if (this.catalogs == null)
             {
                 this.catalogs = new List<Catalog>();
