@@ -83,14 +83,15 @@ namespace BookCore.Util
 
         /// <summary>
         /// Picks the screen whose working area starts furthest right and clips the cursor to a
-        /// rectangle from the origin derived from it. ClipCursor returns false when the clip fails.
+        /// rectangle from the origin up to that screen's left edge, or up to its right edge when it
+        /// is the primary screen. ClipCursor returns false when the clip fails.
         /// </summary>
         public static bool Default()
         {
             // 获取最右边的屏幕
             System.Windows.Forms.Screen screen = System.Windows.Forms.Screen.AllScreens.OrderByDescending(t => t.WorkingArea.X).First();
 
-            RECT r = new RECT(0, 0, screen.Bounds.Right + screen.Bounds.X, screen.Bounds.Bottom);
+            RECT r = new RECT(0, 0, screen.Primary ? screen.Bounds.Right : screen.Bounds.X, screen.Bounds.Bottom);
 
             // 禁止鼠标移动到副屏
             return ClipCursor(ref r);
@@ -105,6 +106,10 @@ namespace BookCore.Util
         {
             // 笔迹位图
 
+            if (inkBitmap != null)
+            {
+                inkBitmap.Dispose();
+            }
             inkBitmap = new Bitmap(bitmap.Width, bitmap.Height);
 
             //制作笔迹线的图层
@@ -121,7 +126,10 @@ namespace BookCore.Util
                 // click is skipped.
                 if (wpl != null && wpl.PointList.Count > 1)
                 {
-                    inkBitmapGraphic.DrawLines(new Pen(wpl.PencilColor, wpl.PencilWidth), wpl.PointList.ToArray());
+                    using (Pen pen = new Pen(wpl.PencilColor, wpl.PencilWidth))
+                    {
+                        inkBitmapGraphic.DrawLines(pen, wpl.PointList.ToArray());
+                    }
                 }
             }
 
@@ -137,7 +145,10 @@ namespace BookCore.Util
                     inkBitmapGraphic.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
                     
                     Color transColor = Color.Transparent;
-                    inkBitmapGraphic.DrawLines(new Pen(transColor, eraserWidth), wpl.PointList.ToArray());
+                    using (Pen pen = new Pen(transColor, eraserWidth))
+                    {
+                        inkBitmapGraphic.DrawLines(pen, wpl.PointList.ToArray());
+                    }
                 }
             }
 
