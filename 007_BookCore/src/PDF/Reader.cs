@@ -50,6 +50,8 @@ namespace BookCore.PDF
 
             this.password_ = pwd;
 
+            is_load_document_ = false;
+
             pdf_doc_ = new PDFDoc(input_file_path);
 
             ErrorCode ret = ErrorCode.e_ErrSuccess;

@@ -35,6 +35,7 @@ namespace BookCore.Util
             Graphics graphics = Graphics.FromHwnd(IntPtr.Zero);
             float dpix = graphics.DpiX;
             float dpiy = graphics.DpiY;
+            graphics.Dispose();
 
             float w = page.GetWidth() / 72f * dpix;
             float h = page.GetHeight() / 72f * dpiy;
@@ -70,6 +71,7 @@ namespace BookCore.Util
             Graphics graphics = Graphics.FromHwnd(IntPtr.Zero);
             float dpix = graphics.DpiX;
             float dpiy = graphics.DpiY;
+            graphics.Dispose();
 
             float w = page.GetWidth() / 72f * dpix;
             float h = page.GetHeight() / 72f * dpiy;
