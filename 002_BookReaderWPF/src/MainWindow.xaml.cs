@@ -1178,7 +1178,7 @@ namespace BookReader.WPF
                     }));
                     
                 }
-                else
+                else if (args.State == DownloadUploadCompleteState.Exception || args.State == DownloadUploadCompleteState.Cancelled)
                 {
                     this.Dispatcher.BeginInvoke((Action)(() =>
                     {
