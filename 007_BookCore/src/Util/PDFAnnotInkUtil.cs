@@ -1053,6 +1053,7 @@ namespace BookCore.Util
                 FDFDoc fdfDoc = new FDFDoc(fdfPath);
 
                 pdfDoc.ImportFromFDF(fdfDoc, (int)PDFDoc.DataType.e_Annots, new Range());
+                fdfDoc.Dispose();
             }
             catch (Exception ex)
             {
@@ -1103,6 +1104,7 @@ namespace BookCore.Util
                     System.IO.File.Delete(destPath);
                 }
                 fdfdoc.SaveAs(destPath);
+                fdfdoc.Dispose();
             }
             catch (Exception ex)
             {

@@ -1,6 +1,7 @@
 // Stand-in for the Foxit PDF SDK for .NET (namespace foxit.fdf): FDF files of annotations. SaveAs
 // writes plain FDF text, one object per annotation with its /Page; opening a file reads back its ink
 // annotations (/Page, /NM, /C, /CA, /BS /W, /InkList).
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -11,7 +12,7 @@ using PdfSharp.Pdf;
 
 namespace foxit.fdf
 {
-    public class FDFDoc
+    public class FDFDoc : IDisposable
     {
         public enum Type
         {
@@ -22,6 +23,10 @@ namespace foxit.fdf
         internal readonly List<Annot.State> annots_ = new List<Annot.State>();
 
         public FDFDoc(Type type)
+        {
+        }
+
+        public void Dispose()
         {
         }
 
