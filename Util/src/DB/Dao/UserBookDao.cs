@@ -43,23 +43,23 @@ namespace Util.DB.Dao
         /// Stops at the first failed insert and returns false; rows inserted before that point stay
         /// in the table.
         /// </summary>
-        public bool Inserts(Entity.UserBook[] userChapters, out string msg)
+        public bool Inserts(Entity.UserBook[] userBooks, out string msg)
         {
             msg = "";
             // A null or empty array is treated as nothing to do and returns true.
-            if (userChapters == null || userChapters.Length == 0)
+            if (userBooks == null || userBooks.Length == 0)
             {
                 logger.Warn("param chapters is empty");
                 return true;
             }
 
-            foreach (Entity.UserBook userChapter in userChapters)
+            foreach (Entity.UserBook userBook in userBooks)
             {
                 // This check repeats the one inside Insert, so each new row costs two existence
                 // queries.
-                if (!Exist(userChapter.UserId, userChapter.BookId, out msg))
+                if (!Exist(userBook.UserId, userBook.BookId, out msg))
                 {
-                    if (!Insert(userChapter, out msg))
+                    if (!Insert(userBook, out msg))
                     {
                         return false;
                     }
