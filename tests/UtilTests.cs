@@ -140,9 +140,9 @@ namespace CalroVel.Tests
             Assert.True(DBEngine.UserChapterDao.DeleteByUserAndBook("u1", "b1", out msg));
 
             // c3 has no chapter row, so it stays; u2's c1 is another user's.
-            Assert.True(DBEngine.UserChapterDao.ListByBook("u1", out chapters, out msg));
+            Assert.True(DBEngine.UserChapterDao.ListSelectedByUser("u1", out chapters, out msg));
             Assert.Equal("c3", chapters.Single().ChapterId);
-            Assert.True(DBEngine.UserChapterDao.ListByBook("u2", out chapters, out msg));
+            Assert.True(DBEngine.UserChapterDao.ListSelectedByUser("u2", out chapters, out msg));
             Assert.Equal("c1", chapters.Single().ChapterId);
         }
 

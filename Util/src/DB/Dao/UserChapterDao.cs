@@ -130,12 +130,12 @@ namespace Util.DB.Dao
         }
 
         /// <summary>
-        /// Despite the name, this filters by user and status "selected" only, with no book filter.
+        /// The user's chapters with status "selected", of every book.
         /// </summary>
-        public bool ListByBook(string UserId, out List<Entity.UserChapter> chapters, out string msg)
+        public bool ListSelectedByUser(string userId, out List<Entity.UserChapter> chapters, out string msg)
         {
             List<SQLiteParameter> paramList = new List<SQLiteParameter>();
-            paramList.Add(CommonDao.GetSQLiteParameter("user_id", UserId, DbType.String));
+            paramList.Add(CommonDao.GetSQLiteParameter("user_id", userId, DbType.String));
             paramList.Add(CommonDao.GetSQLiteParameter("status", "selected", DbType.String));
 
             return List(paramList, out chapters, out msg);
