@@ -24,10 +24,7 @@ namespace Util.DB.Dao
 
         public bool Insert(TrackBase track, ref string errMsg)
         {
-            string msg;
-            bool ok = CommonDao.Insert(sqlSugarClient, track, out msg);
-            errMsg = msg;
-            return ok;
+            return CommonDao.Insert(sqlSugarClient, track, out errMsg);
         }
 
         public List<TrackBase> GetTrackDataByID(string trackId)
