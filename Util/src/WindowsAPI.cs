@@ -3,7 +3,7 @@ using System;
 namespace Util
 {
     /// <summary>
-    /// Windows WEBAPI type
+    /// WMI class names
     /// </summary>
     public enum WindowsAPIType
     {
@@ -18,7 +18,7 @@ namespace Util
     }
 
     /// <summary>
-    /// Windows WEBAPI keys
+    /// WMI property names
     /// </summary>
     public enum WindowsAPIKeys
     {
