@@ -3,7 +3,6 @@ using System.Drawing;
 
 namespace BookCore.Util
 {
-    // 将浮点数的点坐标数组改名为WinPointList
     class WinPointList
     {
         /// <summary>
