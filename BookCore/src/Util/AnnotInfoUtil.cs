@@ -393,19 +393,19 @@ namespace BookCore.Util
         /// </summary>
         public AnnotModifyInfo GetAnnotModifyInfo()
         {
-            AnnotModifyInfo inti = new AnnotModifyInfo();
-            inti.Modified = annotModifyInfo.Modified;
-            inti.RemovedIds.AddRange(annotModifyInfo.RemovedIds.ToArray());
-            inti.AddIds.AddRange(annotModifyInfo.AddIds.ToArray());
-            foreach (String id in inti.AddIds)
+            AnnotModifyInfo info = new AnnotModifyInfo();
+            info.Modified = annotModifyInfo.Modified;
+            info.RemovedIds.AddRange(annotModifyInfo.RemovedIds.ToArray());
+            info.AddIds.AddRange(annotModifyInfo.AddIds.ToArray());
+            foreach (String id in info.AddIds)
             {
                 AnnotInfo ai = GetAnnotInfo(id);
                 if (ai != null)
                 {
-                    inti.AnnotInfos.Add(ai);
+                    info.AnnotInfos.Add(ai);
                 }
             }
-            return inti;
+            return info;
         }
 
         /// <summary>
