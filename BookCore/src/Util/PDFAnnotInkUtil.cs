@@ -217,8 +217,6 @@ namespace BookCore.Util
 
             CurrentDrawMode = DrawMode.None;
 
-            int curPageIndex = pDFPageViewControlUtil.GetCurrentPageIndex();
-
             int pageCount = pDFPageViewControlUtil.GetPageCount();
             for (int i = 0; i < pageCount; ++i)
             {
@@ -928,7 +926,6 @@ namespace BookCore.Util
             // Color.FromArgb, so ARGB values round-trip.
             annot.SetBorderColor(color);
 
-            bi = new BorderInfo();
             if (width != -1)
             {
                 bi.width = width;
@@ -944,7 +941,6 @@ namespace BookCore.Util
             Ink pdfInk = new Ink(annot);
 
             pdfInk.SetInkList(aip.Path);
-            int pointCount = aip.Path.GetPointCount();
             // Regenerates the appearance from the ink list, color and border set above, so those
             // must be set first.
             pdfInk.ResetAppearanceStream();
