@@ -143,9 +143,7 @@ namespace BookCore.Util
                     // SourceOver blend a transparent pen would leave the ink untouched. The mode
                     // stays set for the rest of this Graphics.
                     inkBitmapGraphic.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceCopy;
-                    
-                    Color transColor = Color.Transparent;
-                    using (Pen pen = new Pen(transColor, eraserWidth))
+                    using (Pen pen = new Pen(Color.Transparent, eraserWidth))
                     {
                         inkBitmapGraphic.DrawLines(pen, wpl.PointList.ToArray());
                     }

@@ -192,9 +192,8 @@ namespace BookCore.Util
             // rectangle.
             int xOffset = cx < 0 ? cx : 0;
             int yOffset = cy < 0 ? cy : 0;
-            Rotation rotate = rotation;
             PDFReaderPage page = reader.GetPage(index);
-            Bitmap imageTemp = page.GetRenderPageBuffer(reader, rectangle.Width, rectangle.Height, xOffset, yOffset, width, height, rotate, renderForm);
+            Bitmap imageTemp = page.GetRenderPageBuffer(reader, rectangle.Width, rectangle.Height, xOffset, yOffset, width, height, rotation, renderForm);
             if (imageTemp != null)
             {
                 graphics.DrawImage(imageTemp, rectangle);
@@ -1076,7 +1075,7 @@ namespace BookCore.Util
             image.AddFrame(bitmapTemp);
             Screen screen = new Screen(annot);
             screen.SetImage(image, 0, 0);
-            screen.SetTitle(type.ToString());
+            screen.SetTitle(type);
             screen.SetFlags(4);
             screen.SetUniqueID(id);
             screen.SetModifiedDateTime(foxit.common.DateTime.GetLocalTime().ToUTCTime());
@@ -1355,9 +1354,7 @@ namespace BookCore.Util
             {
                 foreach (AnnotScreenPair pair in annotScreenPairList)
                 {
-                    var screenTemp = pair.PDFScreen;
-
-                    if (pair.AnnotInfo.Platform == platform && screenTemp.GetType() == Annot.Type.e_AnnotScreen)
+                    if (pair.AnnotInfo.Platform == platform && pair.PDFScreen.GetType() == Annot.Type.e_AnnotScreen)
                     {
                         pair.PDFScreen.SetOpacity(opacity);
                         pair.PDFScreen.ResetAppearanceStream();
@@ -1369,9 +1366,7 @@ namespace BookCore.Util
             {
                 foreach (AnnotScreenPair pair in annotScreenPairList)
                 {
-                    var screenTemp = pair.PDFScreen;
-
-                    if (pair.AnnotInfo.Platform != "product" && screenTemp.GetType() == Annot.Type.e_AnnotScreen)
+                    if (pair.AnnotInfo.Platform != "product" && pair.PDFScreen.GetType() == Annot.Type.e_AnnotScreen)
                     {
                         pair.PDFScreen.SetOpacity(opacity);
                         pair.PDFScreen.ResetAppearanceStream();
@@ -1383,9 +1378,7 @@ namespace BookCore.Util
             {
                 foreach (AnnotScreenPair pair in annotScreenPairList)
                 {
-                    var screenTemp = pair.PDFScreen;
-
-                    if (pair.AnnotInfo.Platform != "product" && screenTemp.GetType() == Annot.Type.e_AnnotScreen && pair.AnnotInfo.Type == atype)
+                    if (pair.AnnotInfo.Platform != "product" && pair.PDFScreen.GetType() == Annot.Type.e_AnnotScreen && pair.AnnotInfo.Type == atype)
                     {
                         pair.PDFScreen.SetOpacity(opacity);
                         pair.PDFScreen.ResetAppearanceStream();
@@ -1531,8 +1524,7 @@ namespace BookCore.Util
             {
                 this.catalogs = new List<Catalog>();
                 this.bookmarks = new List<Bookmark>();
-                Bookmark rootmark1 = document.GetRootBookmark();
-                this.BuildRootCataLogsData(rootmark1);
+                this.BuildRootCataLogsData(document.GetRootBookmark());
             }
             for (int i = 0; i < bookmarks.Count; i++)
             {
