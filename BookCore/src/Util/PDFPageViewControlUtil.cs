@@ -175,12 +175,12 @@ namespace BookCore.Util
             Rectangle rectangle = new Rectangle(cx, cy, width, height);
             if (!is_for_print)
             {
-                Rectangle rectangle2 = new Rectangle((int)this.ClientRectangle.X, (int)this.ClientRectangle.Y, this.ClientWidth, this.ClientHeight);
+                Rectangle clientRange = new Rectangle((int)this.ClientRectangle.X, (int)this.ClientRectangle.Y, this.ClientWidth, this.ClientHeight);
                 // Only the part of the page that overlaps the client area is rendered. A page that
                 // lies wholly off screen is skipped, but printing renders the full rectangle.
-                if (rectangle.IntersectsWith(rectangle2))
+                if (rectangle.IntersectsWith(clientRange))
                 {
-                    rectangle.Intersect(rectangle2);
+                    rectangle.Intersect(clientRange);
                 }
                 else
                 {
@@ -1543,13 +1543,13 @@ namespace BookCore.Util
             {
                 return;
             }
-            Bookmark bookmark1 = rootmark.GetFirstChild();
-            this.bookmarks.Add(bookmark1);
-            while (!bookmark1.IsEmpty())
+            Bookmark child = rootmark.GetFirstChild();
+            this.bookmarks.Add(child);
+            while (!child.IsEmpty())
             {
-                this.BuildCatalogsData(null, bookmark1);
-                bookmark1 = bookmark1.GetNextSibling();
-                this.bookmarks.Add(bookmark1);
+                this.BuildCatalogsData(null, child);
+                child = child.GetNextSibling();
+                this.bookmarks.Add(child);
             }
         }
 
@@ -1559,22 +1559,22 @@ namespace BookCore.Util
             {
                 return;
             }
-            Catalog catalog1 = this.ToCatalogData(bookmark);
+            Catalog catalog = this.ToCatalogData(bookmark);
             if (parent == null)
             {
-                this.catalogs.Add(catalog1);
+                this.catalogs.Add(catalog);
             }
             else
             {
-                parent.Children.Add(catalog1);
+                parent.Children.Add(catalog);
             }
-            Bookmark bookmark1 = bookmark.GetFirstChild();
-            this.bookmarks.Add(bookmark1);
-            while (!bookmark1.IsEmpty())
+            Bookmark child = bookmark.GetFirstChild();
+            this.bookmarks.Add(child);
+            while (!child.IsEmpty())
             {
-                this.BuildCatalogsData(catalog1, bookmark1);
-                bookmark1 = bookmark1.GetNextSibling();
-                this.bookmarks.Add(bookmark1);
+                this.BuildCatalogsData(catalog, child);
+                child = child.GetNextSibling();
+                this.bookmarks.Add(child);
             }
         }
 
