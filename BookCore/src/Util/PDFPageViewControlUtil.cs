@@ -66,7 +66,7 @@ namespace BookCore.Util
             private set { current_page_index_ = value; }
         }
         private int prePageIndex = -1;
-        private bool nextPreChicked = false;
+        private bool nextPreClicked = false;
 
         //optional scroll in continuous mode
         private float extendHeight = 0; // real extend height
@@ -548,7 +548,7 @@ namespace BookCore.Util
             }
             // These are set before the same-page check, so prePageIndex is updated even when the
             // method returns false.
-            nextPreChicked = true;
+            nextPreClicked = true;
             prePageIndex = CurrentPageIndex;
             int total_page_count = reader.GetPageCount();
             // An out-of-range target is clamped to the first or last page. A target that clamps
