@@ -1097,7 +1097,7 @@ namespace BookCore.Util
             PDFReaderPage pdfReaderPage = GetPage(page);
             int x = info.X;
             int y = info.Y;
-            // Unlike the add path, this check also writes the (100, 100) default back into info.
+            // As in the add path, this check writes the (100, 100) default back into info.
             if (x == 0 && y == 0)
             {
                 point.x = 100;
