@@ -1160,11 +1160,11 @@ namespace BookCore.Util
             try
             {
                 ReleaseAnnotResource();
-                var temp = PDFReaderDoc;
+                var reader = PDFReaderDoc;
 
-                if (temp != null)
+                if (reader != null)
                 {
-                    temp.Dispose();
+                    reader.Dispose();
                     PDFReaderDoc = null;
                 }
             }
@@ -1188,12 +1188,12 @@ namespace BookCore.Util
         }
         public void ReleasePageResource(int page)
         {
-            var temp = PDFReaderDoc;
-            if (temp == null)
+            var reader = PDFReaderDoc;
+            if (reader == null)
             {
                 return;
             }
-            PDFReaderPage pdfReaderPage = temp.GetPage(page);
+            PDFReaderPage pdfReaderPage = reader.GetPage(page);
             if (pdfReaderPage == null)
             {
                 return;
