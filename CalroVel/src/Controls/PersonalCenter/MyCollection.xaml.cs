@@ -1157,7 +1157,7 @@ namespace CalroVel.Controls.PersonalCenter
             try
             {
                 var imageButton = sender as ImageTextButton;
-                string sort = imageButton.Tag?.ToString();
+                string questionId = imageButton.Tag?.ToString();
                 string id = imageButton.DataContext?.ToString();
                 var request = new UpsVote.Request()
                 {
@@ -1179,7 +1179,7 @@ namespace CalroVel.Controls.PersonalCenter
                 }
                 // The Tag holds the question id. When it is set, the reply page is fetched again
                 // to decide whether the "teacher liked" badge should be shown.
-                if (!string.IsNullOrEmpty(sort))
+                if (!string.IsNullOrEmpty(questionId))
                 {
                     StackPanel panel;
                     if ((panel = imageButton.Parent as StackPanel) != null)
@@ -1231,7 +1231,7 @@ namespace CalroVel.Controls.PersonalCenter
                             {
                                 logger.Error(ex);
                             }
-                        }), sort, id, panel);
+                        }), questionId, id, panel);
                 }
             }
             catch (Exception ex)
