@@ -671,7 +671,7 @@ namespace CalroVel.Controls.PersonalCenter
                             UpVoteButton.ImageSize = 20;
                             UpVoteButton.DataContext = userOperationId;
                             UpVoteButton.Tag = question_id;
-                            UpVoteButton.Click += AskUpvote;
+                            UpVoteButton.Click += ReplyUpvote;
                             UpVoteButton.Content = question.BookQuestionImg.Ups;
                             ReplyStackPanel.Children.Add(UpVoteButton);
                             #endregion
@@ -1152,7 +1152,7 @@ namespace CalroVel.Controls.PersonalCenter
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void AskUpvote(object sender, RoutedEventArgs e)
+        private void ReplyUpvote(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -739,7 +739,7 @@ namespace CalroVel.Controls.PersonalCenter
                             footerPanel.Orientation = Orientation.Horizontal;
                             fooderGrid.Children.Add(footerPanel);
                             // The teacher label is the first child of footerPanel when present.
-                            // AskUpvote relies on that position and on the child count (3 without
+                            // ReplyUpvote relies on that position and on the child count (3 without
                             // the label, 4 with it).
                             if (replyContent.BookQuestionImg.IsTeacherUp == true && replyContent.BookQuestionImg.Ups > 0)
                             {
@@ -833,11 +833,11 @@ namespace CalroVel.Controls.PersonalCenter
                             doUpvote.HoverImagePath = "/CalroVel;component/Resources/icon_zan_over_s1.png";
                             doUpvote.PressImagePath = "/CalroVel;component/Resources/icon_zan_upon_s1.png";
                             doUpvote.ImageSize = 20;
-                            // The question id in Tag lets AskUpvote fetch the reply again and
+                            // The question id in Tag lets ReplyUpvote fetch the reply again and
                             // update the teacher label.
                             doUpvote.Tag = question_id;
                             doUpvote.DataContext = reply_id;
-                            doUpvote.Click += AskUpvote;
+                            doUpvote.Click += ReplyUpvote;
                             doUpvote.Content = replyContent.BookQuestionImg.Ups;
                             footerPanel.Children.Add(doUpvote);
 
@@ -1438,7 +1438,7 @@ namespace CalroVel.Controls.PersonalCenter
         /// Toggles the upvote on one reply. Then it fetches that reply's page again to add or
         /// remove the teacher label.
         /// </summary>
-        private void AskUpvote(object sender, RoutedEventArgs e)
+        private void ReplyUpvote(object sender, RoutedEventArgs e)
         {
             try
             {
