@@ -649,7 +649,7 @@ namespace CalroVel.Controls.PersonalCenter
                             ReplyButton.NormalImagePath = "/CalroVel;component/Resources/icon_huifu_normal_s1.png";
                             ReplyButton.HoverImagePath = "/CalroVel;component/Resources/icon_huifu_over_s1.png";
                             ReplyButton.PressImagePath = "/CalroVel;component/Resources/icon_huifu_upon_s1.png";
-                            ReplyButton.Click += Recall_Click;
+                            ReplyButton.Click += Reply_Click;
                             ReplyButton.ImageSize = 20;
                             ReplyButton.Content = "";
                             ReplyStackPanel.Children.Add(ReplyButton);
@@ -927,7 +927,7 @@ namespace CalroVel.Controls.PersonalCenter
             }
         }
 
-        private void Recall_Click(object sender, RoutedEventArgs e)
+        private void Reply_Click(object sender, RoutedEventArgs e)
         {
             ImageTextButton ReplyButton = sender as ImageTextButton;
             if (ReplyButton == null)

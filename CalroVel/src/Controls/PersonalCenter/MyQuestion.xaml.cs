@@ -805,18 +805,18 @@ namespace CalroVel.Controls.PersonalCenter
                             fooderGrid.Children.Add(reportOptionGrid);
                             reportOptionGrid.Children.Add(options);
 
-                            ImageTextButton doRecall = new ImageTextButton();
-                            doRecall.Margin = new Thickness(0, 0, 10, 0);
-                            doRecall.Style = FindResource("ImageTextButton") as Style;
-                            doRecall.Foreground = new SolidColorBrush(Color.FromRgb(205, 205, 205));
-                            doRecall.FontSize = 12;
-                            doRecall.NormalImagePath = "/CalroVel;component/Resources/icon_huifu_normal_s1.png";
-                            doRecall.HoverImagePath = "/CalroVel;component/Resources/icon_huifu_over_s1.png";
-                            doRecall.PressImagePath = "/CalroVel;component/Resources/icon_huifu_upon_s1.png";
-                            doRecall.Click += Recall_Click;
-                            doRecall.ImageSize = 20;
-                            doRecall.Content = "";
-                            footerPanel.Children.Add(doRecall);
+                            ImageTextButton doReply = new ImageTextButton();
+                            doReply.Margin = new Thickness(0, 0, 10, 0);
+                            doReply.Style = FindResource("ImageTextButton") as Style;
+                            doReply.Foreground = new SolidColorBrush(Color.FromRgb(205, 205, 205));
+                            doReply.FontSize = 12;
+                            doReply.NormalImagePath = "/CalroVel;component/Resources/icon_huifu_normal_s1.png";
+                            doReply.HoverImagePath = "/CalroVel;component/Resources/icon_huifu_over_s1.png";
+                            doReply.PressImagePath = "/CalroVel;component/Resources/icon_huifu_upon_s1.png";
+                            doReply.Click += Reply_Click;
+                            doReply.ImageSize = 20;
+                            doReply.Content = "";
+                            footerPanel.Children.Add(doReply);
 
                             ImageTextButton doUpvote = new ImageTextButton();
                             doUpvote.Style = FindResource("ImageTextButton") as Style;
@@ -884,7 +884,7 @@ namespace CalroVel.Controls.PersonalCenter
                             editSubmit.DataContext = editText;
                             editToobarGrid.Children.Add(editSubmit);
                             // The reply button toggles this editor.
-                            doRecall.DataContext = secondReplyEdit;
+                            doReply.DataContext = secondReplyEdit;
 
                             //分割线
                             Line replyContentSplit = new Line();
@@ -1116,7 +1116,7 @@ namespace CalroVel.Controls.PersonalCenter
         /// Shows or hides the sub-reply editor stored in the button's DataContext, and swaps the
         /// icon to match.
         /// </summary>
-        private void Recall_Click(object sender, RoutedEventArgs e)
+        private void Reply_Click(object sender, RoutedEventArgs e)
         {
             ImageTextButton btn = sender as ImageTextButton;
             if (btn == null)
