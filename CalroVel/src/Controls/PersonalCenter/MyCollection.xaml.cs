@@ -1325,7 +1325,7 @@ namespace CalroVel.Controls.PersonalCenter
                                 // The cache file is named after the MD5 of the full URL. Each URL
                                 // maps to one file, and the name has no characters that are
                                 // invalid in a path.
-                                string cachedFile = Path.Combine(ImageCachePath, MD5Decode(url));
+                                string cachedFile = Path.Combine(ImageCachePath, MD5Hex(url));
                                 if (!Directory.Exists(ImageCachePath))
                                 {
                                     Directory.CreateDirectory(ImageCachePath);
@@ -1508,7 +1508,7 @@ namespace CalroVel.Controls.PersonalCenter
             })).Start();
         }
 
-        private string MD5Decode(string content)
+        private string MD5Hex(string content)
         {
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
             byte[] b = md5.ComputeHash(Encoding.UTF8.GetBytes(content));

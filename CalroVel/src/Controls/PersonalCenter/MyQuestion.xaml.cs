@@ -1627,7 +1627,7 @@ namespace CalroVel.Controls.PersonalCenter
                             {
                                 // The same URL always maps to the same 32-character hex name, so a
                                 // repeat request hits the cache.
-                                string fileName = MD5Decode(url);
+                                string fileName = MD5Hex(url);
                                 string cachedFile = System.IO.Path.Combine(ImageCachePath, fileName);
                                 if (!Directory.Exists(ImageCachePath))
                                 {
@@ -1829,7 +1829,7 @@ namespace CalroVel.Controls.PersonalCenter
         /// Returns the MD5 of the UTF-8 bytes as uppercase hex, 32 characters long. It is used as
         /// the cache file name.
         /// </summary>
-        private string MD5Decode(string content)
+        private string MD5Hex(string content)
         {
 
             MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider();
