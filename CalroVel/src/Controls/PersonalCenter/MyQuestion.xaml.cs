@@ -1067,13 +1067,13 @@ namespace CalroVel.Controls.PersonalCenter
                     tip.Text = "";
                     // Goes text box → border → editor panel. The editor's DataContext holds the
                     // sub-reply Border set up in LoadReplyList.
-                    var border = (tip.Parent as Border).Parent as StackPanel;
-                    var edit = border.DataContext as Border;
-                    if (edit.Visibility != Visibility.Visible)
+                    var editPanel = (tip.Parent as Border).Parent as StackPanel;
+                    var replyListBorder = editPanel.DataContext as Border;
+                    if (replyListBorder.Visibility != Visibility.Visible)
                     {
-                        edit.Visibility = Visibility.Visible;
+                        replyListBorder.Visibility = Visibility.Visible;
                     }
-                    var replyList = edit.Child as StackPanel;
+                    var replyList = replyListBorder.Child as StackPanel;
                     //名称框
                     Grid nameReplyContentGrid = new Grid();
                     nameReplyContentGrid.HorizontalAlignment = HorizontalAlignment.Left;
