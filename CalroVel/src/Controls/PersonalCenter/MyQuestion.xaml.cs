@@ -927,8 +927,8 @@ namespace CalroVel.Controls.PersonalCenter
             {
                 return;
             }
-            BitmapImage gif = img.Source as BitmapImage;
-            if (gif == null)
+            BitmapImage source = img.Source as BitmapImage;
+            if (source == null)
             {
                 return;
             }
@@ -938,7 +938,7 @@ namespace CalroVel.Controls.PersonalCenter
                 // the 75-pixel thumbnail decode.
                 BitmapImage tmp = new BitmapImage();
                 tmp.BeginInit();
-                tmp.UriSource = new Uri(gif.UriSource.AbsoluteUri);
+                tmp.UriSource = new Uri(source.UriSource.AbsoluteUri);
                 tmp.EndInit();
                 ImageLook.Source = tmp;
                 double fWidth;
