@@ -417,7 +417,7 @@ namespace CalroVel.Controls.PersonalCenter
                         // starts at 0.
                         for (int i = replay_list.Children.Count - replyPageSize * replyPage >= 0? replay_list.Children.Count - replyPageSize * replyPage : 0; i < reply_response.Body.ReplyList.Content.Count; i++)
                         {
-                            var question = reply_response.Body.ReplyList.Content[i];
+                            var reply = reply_response.Body.ReplyList.Content[i];
                             #region 基本布局
                             var reply_stackpanel = new StackPanel();
                             reply_stackpanel.Orientation = Orientation.Vertical;
@@ -436,13 +436,13 @@ namespace CalroVel.Controls.PersonalCenter
                             // Clips the 36x36 head picture to a circle of radius 18 using the
                             // shared resource.
                             image.Clip = this.ReplayBody.FindResource("clipGeometry") as GeometryGroup;
-                            if (question.BookQuestionImg.TerminalUser.HeadPortrait == null)
+                            if (reply.BookQuestionImg.TerminalUser.HeadPortrait == null)
                             {
                                 image.Source = new BitmapImage(new Uri(DEFAULT_USER_HEADPORTRAIT, UriKind.Relative));
                             }
                             else
                             {
-                                image.DataContext = question.BookQuestionImg.TerminalUser.HeadPortrait;
+                                image.DataContext = reply.BookQuestionImg.TerminalUser.HeadPortrait;
                                 image.Dispatcher.BeginInvoke((Action<Image>)((headImage) =>
                                 {
                                     headImage.Source = new BitmapImage(new Uri(DEFAULT_USER_HEADPORTRAIT, UriKind.Relative));
@@ -457,7 +457,7 @@ namespace CalroVel.Controls.PersonalCenter
                             label.Foreground = new SolidColorBrush(Color.FromRgb(88, 87, 88));
                             label.Margin = new Thickness(8, 0, 7, 0);
                             label.FontSize = 14.5;
-                            label.Content = question.BookQuestionImg.TerminalUser.RealName;
+                            label.Content = reply.BookQuestionImg.TerminalUser.RealName;
                             top_panel.Children.Add(label);
                             Image v_icon = new Image();
                             v_icon.Stretch = Stretch.Fill;
@@ -473,7 +473,7 @@ namespace CalroVel.Controls.PersonalCenter
                             time_text.VerticalAlignment = VerticalAlignment.Center;
                             time_text.Foreground = new SolidColorBrush(Color.FromRgb(205, 205, 205));
                             time_text.FontSize = 13;
-                            time_text.Text = MyMessage.GetTimeDuration(question.BookQuestionImg.CreateTime);
+                            time_text.Text = MyMessage.GetTimeDuration(reply.BookQuestionImg.CreateTime);
                             grid.Children.Add(time_text);
                             replay_list.Children.Add(reply_stackpanel);
                             #endregion
@@ -483,7 +483,7 @@ namespace CalroVel.Controls.PersonalCenter
                             replyview.Orientation = Orientation.Vertical;
                             reply_stackpanel.Children.Add(replyview);
                             //回答内容
-                            if (question.BookQuestionImg.ReplyContent != null)
+                            if (reply.BookQuestionImg.ReplyContent != null)
                             {
                                 TextBlock reply_text = new TextBlock();
                                 reply_text.Margin = new Thickness(0, 10, 0, 0);
@@ -491,10 +491,10 @@ namespace CalroVel.Controls.PersonalCenter
                                 reply_text.TextWrapping = TextWrapping.Wrap;
                                 reply_text.FontSize = 12.5;
                                 reply_text.LineHeight = 23;
-                                reply_text.Text = question.BookQuestionImg.ReplyContent;
+                                reply_text.Text = reply.BookQuestionImg.ReplyContent;
                                 replyview.Children.Add(reply_text);
                             }
-                            if (question.ImgPath != null && question.ImgPath.Count > 0)
+                            if (reply.ImgPath != null && reply.ImgPath.Count > 0)
                             {
                                 WrapPanel panel = new WrapPanel();
                                 panel.ItemWidth = 90;
@@ -502,7 +502,7 @@ namespace CalroVel.Controls.PersonalCenter
                                 panel.ItemHeight = 90;
                                 panel.HorizontalAlignment = HorizontalAlignment.Left;
                                 replyview.Children.Add(panel);
-                                foreach (var path in question.ImgPath)
+                                foreach (var path in reply.ImgPath)
                                 {
                                     panel.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, new Action<WrapPanel>((wrapPanel) =>
                                     {
@@ -549,9 +549,9 @@ namespace CalroVel.Controls.PersonalCenter
                             StackPanel rest_reply = new StackPanel();
                             rest_reply.Orientation = Orientation.Vertical;
                             top_line.Child = rest_reply;
-                            if (question.RestReply != null && question.RestReply.Count > 0)
+                            if (reply.RestReply != null && reply.RestReply.Count > 0)
                             {
-                                foreach (var theReply in question.RestReply)
+                                foreach (var theReply in reply.RestReply)
                                 {
                                     Grid reply_grid = new Grid();
                                     reply_grid.HorizontalAlignment = HorizontalAlignment.Left;
@@ -594,7 +594,7 @@ namespace CalroVel.Controls.PersonalCenter
                             ReplyStackPanel.Orientation = Orientation.Horizontal;
                             ReplyButtonGrid.Children.Add(ReplyStackPanel);
 
-                            if (question.BookQuestionImg.IsTeacherUp == true && question.BookQuestionImg.Ups > 0)
+                            if (reply.BookQuestionImg.IsTeacherUp == true && reply.BookQuestionImg.Ups > 0)
                             {
                                 TextBlock ButtonUp = new TextBlock
                                 {
@@ -608,7 +608,7 @@ namespace CalroVel.Controls.PersonalCenter
                             // UserCheck.ReplyId identifies this reply for report, like and
                             // sub-reply requests. It is stored in the DataContext or Tag of each
                             // of those controls.
-                            var userOperationId = question.UserCheck.ReplyId;
+                            var userOperationId = reply.UserCheck.ReplyId;
                             var ReportButton = new ImageTextButton
                             {
                                 Margin = new Thickness(0, 0, 20, 0),
@@ -658,7 +658,7 @@ namespace CalroVel.Controls.PersonalCenter
                             UpVoteButton.Style = this.FindResource("ImageTextButton") as Style;
                             UpVoteButton.Foreground = new SolidColorBrush(Color.FromRgb(205, 205, 205));
                             UpVoteButton.FontSize = 12;
-                            if (question.UserCheck.CheckUps)
+                            if (reply.UserCheck.CheckUps)
                             {
                                 UpVoteButton.NormalImagePath = "/CalroVel;component/Resources/icon_zan_upon_s1.png";
                             }
@@ -672,7 +672,7 @@ namespace CalroVel.Controls.PersonalCenter
                             UpVoteButton.DataContext = userOperationId;
                             UpVoteButton.Tag = question_id;
                             UpVoteButton.Click += ReplyUpvote;
-                            UpVoteButton.Content = question.BookQuestionImg.Ups;
+                            UpVoteButton.Content = reply.BookQuestionImg.Ups;
                             ReplyStackPanel.Children.Add(UpVoteButton);
                             #endregion
                             // The DataContext links this panel to its sub-reply Border, which
