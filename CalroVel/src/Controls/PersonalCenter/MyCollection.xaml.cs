@@ -1040,10 +1040,10 @@ namespace CalroVel.Controls.PersonalCenter
 
         private void AnswerBtnClick(object sender, RoutedEventArgs e)
         {
-            var question = suggest_content.Text;
+            var answer = suggest_content.Text;
 
             // An answer needs text or at least one picture.
-            if (string.IsNullOrEmpty(question) && PicList.Count <= 0)
+            if (string.IsNullOrEmpty(answer) && PicList.Count <= 0)
             {
                 MessageBox.Show("请输入你的回答");
                 return;
@@ -1053,7 +1053,7 @@ namespace CalroVel.Controls.PersonalCenter
                 string requestUri = $"{RestManager.ApplicationConfig.Host}/api/v1/myQuestionAndReply/newAddQuestionReply";
                 FormData formData = new FormData();
                 formData.Add("questionId", selQuestion);
-                formData.Add("replyContent", question);
+                formData.Add("replyContent", answer);
                 PicList.ForEach(uri => formData.AddFile("files", uri));
                 // Posted as multipart form data with one "files" part per selected picture. The
                 // last argument is the timeout, 20000 ms.
