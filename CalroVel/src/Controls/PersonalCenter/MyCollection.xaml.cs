@@ -188,9 +188,9 @@ namespace CalroVel.Controls.PersonalCenter
         private void LoadQuestionList()
         {
             question_list.Items.Clear();
-            var paginationSearch = new Models.MyCollection.GetCollectionList.Request();
+            var request = new Models.MyCollection.GetCollectionList.Request();
 
-            var collectionList = RestManager.CallRest<Models.MyCollection.GetCollectionList.Request, Models.MyCollection.GetCollectionList.Response>(paginationSearch, paginationSearch.RespType);
+            var collectionList = RestManager.CallRest<Models.MyCollection.GetCollectionList.Request, Models.MyCollection.GetCollectionList.Response>(request, request.RespType);
             if (collectionList != null && collectionList.Code == 200)
             {
                 if (collectionList.Body.Map.Content?.Count > 0)
