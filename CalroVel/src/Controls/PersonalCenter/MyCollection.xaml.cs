@@ -1404,11 +1404,11 @@ namespace CalroVel.Controls.PersonalCenter
                         using (FileStream fileStream = new FileStream(part, FileMode.OpenOrCreate, FileAccess.Write, System.IO.FileShare.ReadWrite))
                         {
                             byte[] bArr = new byte[1024];
-                            int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                            int size = responseStream.Read(bArr, 0, bArr.Length);
                             while (size > 0)
                             {
                                 fileStream.Write(bArr, 0, size);
-                                size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                                size = responseStream.Read(bArr, 0, bArr.Length);
                             }
                         }
                         File.Move(part, path);

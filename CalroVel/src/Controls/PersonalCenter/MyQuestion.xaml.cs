@@ -630,7 +630,7 @@ namespace CalroVel.Controls.PersonalCenter
                                 replyTextContent.TextWrapping = TextWrapping.Wrap;
                                 replyTextContent.FontSize = 12.5;
                                 replyTextContent.LineHeight = 23;
-                                replyTextContent.Text = replyContent.BookQuestionImg.ReplyContent.ToString();
+                                replyTextContent.Text = replyContent.BookQuestionImg.ReplyContent;
                                 replyContentPanel.Children.Add(replyTextContent);
                             }
                             if (replyContent.ImgPath != null && replyContent.ImgPath.Count > 0)
