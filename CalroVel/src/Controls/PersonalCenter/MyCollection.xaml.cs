@@ -155,7 +155,7 @@ namespace CalroVel.Controls.PersonalCenter
         private void ClearData()
         {
             this.replyPage = 0;
-            Asker_Image.Source = new BitmapImage(new Uri("/Resources/img_head_s1.png", UriKind.Relative));
+            Asker_Image.Source = new BitmapImage(new Uri(DEFAULT_USER_HEADPORTRAIT, UriKind.Relative));
             Asker_Name.Content = "";
             Ask_Title.Content = "";
             Ask_Content.Text = "";

@@ -221,7 +221,7 @@ namespace CalroVel.Controls.PersonalCenter
         {
             replyPage = 0;
 
-            Asker_Image.Source = new BitmapImage(new Uri("/Resources/img_head_s1.png", System.UriKind.Relative));
+            Asker_Image.Source = new BitmapImage(new Uri(DEFAULT_USER_HEADPORTRAIT, System.UriKind.Relative));
             Asker_Name.Content = "";
             Ask_Title.Content = "";
             Ask_Content.Text = "";
