@@ -24,12 +24,12 @@ namespace CalroVel.Dialog
     {
         public static NLog.Logger logger = NLog.LogManager.GetLogger("ShareArea");
 
-        private Dictionary<string, object> bookSelected = new Dictionary<string, object>();
         /// <summary>
         /// Selected books keyed by the checkbox Tag, so a book toggled twice is stored once; the
         /// value is the checkbox DataContext, null for teacher items and the resource pair for
         /// student items.
         /// </summary>
+        private Dictionary<string, object> bookSelected = new Dictionary<string, object>();
         public ShareArea()
         {
             InitializeComponent();
