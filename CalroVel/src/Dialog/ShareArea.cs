@@ -194,7 +194,7 @@ namespace CalroVel.Dialog
                 {
                     bookNames.Add(DigiUtil.GetBookPDFullName(book.Uuid));
                 }
-                // Resources are looked up by the full PD name of each book, but the returned keys
+                // Resources are looked up by the full PDF name of each book, but the returned keys
                 // are matched against book Uuid below.
                 var resDict = BookReaderApi.ListResFromOtherOne(DigiContext.CurrentUser.UserName, bookNames);
                 foreach (var kv in resDict)
