@@ -1835,9 +1835,9 @@ namespace CalroVel.Controls.PersonalCenter
             MD5CryptoServiceProvider provider = new MD5CryptoServiceProvider();
             byte[] buffers = provider.ComputeHash(Encoding.UTF8.GetBytes(content));
             StringBuilder sb = new StringBuilder();
-            foreach (byte var in buffers)
+            foreach (byte b in buffers)
             {
-                sb.AppendFormat("{0:X2}", var);
+                sb.AppendFormat("{0:X2}", b);
             }
             return sb.ToString();
         }
