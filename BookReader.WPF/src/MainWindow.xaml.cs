@@ -107,7 +107,7 @@ namespace BookReader.WPF
             System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
             this.pdfView.Platform = "pc";
             this.pdfView.PencilColor = System.Drawing.Color.Red;
-            this.pdfView.PencilWidth = 2f;
+            this.pdfView.PencilWidth = PencilWidth.Thin;
             this.pdfView.DpiX = (int)g.DpiX;
             this.pdfView.DpiY = (int)g.DpiY;
             g.Dispose();
@@ -162,16 +162,16 @@ namespace BookReader.WPF
             actionDic.Add("09_04", () => { 
                 this.setToolMode("ink"); this.pdfView.PencilColor = Color.Gray; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
             actionDic.Add("09_05", () => { 
-                this.setToolMode("ink"); this.pdfView.PencilWidth = 2; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
+                this.setToolMode("ink"); this.pdfView.PencilWidth = PencilWidth.Thin; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
             actionDic.Add("09_06", () => { 
-                this.setToolMode("ink"); this.pdfView.PencilWidth = 4; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
+                this.setToolMode("ink"); this.pdfView.PencilWidth = PencilWidth.Medium; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
             actionDic.Add("09_07", () => { 
-                this.setToolMode("ink"); this.pdfView.PencilWidth = 6; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
+                this.setToolMode("ink"); this.pdfView.PencilWidth = PencilWidth.Thick; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
             actionDic.Add("10_01", () => { 
                 this.setToolMode("normal"); setMainBtnStatus(preBtnTag, "normal"); this.pdfView.ClearInk(); });
-            actionDic.Add("10_02", () => { this.setToolMode("eraser"); this.pdfView.EraseWidth = 4; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
-            actionDic.Add("10_03", () => { this.setToolMode("eraser"); this.pdfView.EraseWidth = 9; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
-            actionDic.Add("10_04", () => { this.setToolMode("eraser"); this.pdfView.EraseWidth = 16; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
+            actionDic.Add("10_02", () => { this.setToolMode("eraser"); this.pdfView.EraseWidth = EraseRadiuss.Small; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
+            actionDic.Add("10_03", () => { this.setToolMode("eraser"); this.pdfView.EraseWidth = EraseRadiuss.Medium; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
+            actionDic.Add("10_04", () => { this.setToolMode("eraser"); this.pdfView.EraseWidth = EraseRadiuss.Large; this.pdfView.OnAddResDlg = onInsertInkOrErasePt; });
             actionDic.Add("11_01", () => { this.OnHideProductAnnotClicked(); });
             actionDic.Add("011_01", () => { this.OnHideProductAnnotClicked(); });
             actionDic.Add("11_02", () => { this.OnHidePCAndroidAnnotClicked(); });
