@@ -32,19 +32,19 @@ namespace BookReader.WPF.Utils
                 colorStr = "FF" + colorStr;
             }
 
-            byte[] rgba = new byte[4];
+            byte[] argb = new byte[4];
             for (int i = 0; i < 4; i++)
             {
                 char[] chars = colorStr.Substring(i * 2, 2).ToCharArray();
-                byte low = toByte(chars[0]);
-                byte high = toByte(chars[1]);
+                byte high = toByte(chars[0]);
+                byte low = toByte(chars[1]);
                 // The first character of each pair is the high nibble, e.g. "7F" gives 7<<4 | 15 =
                 // 127.
-                rgba[i] = (byte)(high | (low << 4));
+                argb[i] = (byte)(low | (high << 4));
             }
 
             // The bytes are in string order: alpha, red, green, blue.
-            return Color.FromArgb(rgba[0], rgba[1], rgba[2], rgba[3]);
+            return Color.FromArgb(argb[0], argb[1], argb[2], argb[3]);
         }
 
         private static byte toByte(char c)
