@@ -208,7 +208,7 @@ namespace BookReader.WPF.Dialog
             Resource_Item_02.Children.Clear();
             Resource_Item_03.Children.Clear();
             SelectSources.Clear();
-            Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + ConvertHex(0);
+            Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + FormatSize(0);
             Select_Alarm.Visibility = Visibility.Collapsed;
         }
 
@@ -440,7 +440,7 @@ namespace BookReader.WPF.Dialog
                 // A null sum becomes 0.
                 decimal sum = SelectSources.Sum(source => (decimal?)source?.Size)??0 ;
                 // The count uses a custom pattern, so the number replaces the 0.
-                Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + ConvertHex(sum);
+                Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + FormatSize(sum);
                 if (sum > MAXIMUM_SHARE_SIZE)
                 {
                     Select_Alarm.Visibility = Visibility.Visible;
@@ -468,7 +468,7 @@ namespace BookReader.WPF.Dialog
 
                 decimal? size = SelectSources.Sum(source => (decimal?)source?.Size);
                 
-                Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + ConvertHex((decimal)size);
+                Select_Tip.Text = SelectSources.Count.ToString("已选择0条，共") + FormatSize((decimal)size);
                 if (size > MAXIMUM_SHARE_SIZE)
                 {
                     Select_Alarm.Visibility = Visibility.Visible;
@@ -484,7 +484,7 @@ namespace BookReader.WPF.Dialog
             }
         }
         //字节-->KB-->MB-->TB
-        private string ConvertHex(decimal size)
+        private string FormatSize(decimal size)
         {
             int order = 0;
            
