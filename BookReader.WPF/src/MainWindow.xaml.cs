@@ -247,12 +247,12 @@ namespace BookReader.WPF
                 this.curMoveToolbarCopy.Tag = ((Image)sender).Tag;
                 this.curMoveToolbarCopy.PreviewMouseLeftButtonUp -= new MouseButtonEventHandler(spTool_MouseUp);
                 this.curMoveToolbarCopy.PreviewMouseLeftButtonUp += new MouseButtonEventHandler(spTool_MouseUp);
-                double flag = Canvas.GetLeft(this.curMoveToolbar);
-                if (double.IsNaN(flag))
+                double left = Canvas.GetLeft(this.curMoveToolbar);
+                if (double.IsNaN(left))
                 {
                     Canvas.SetRight(this.curMoveToolbarCopy, Canvas.GetRight(this.curMoveToolbar));
                 }
-                Canvas.SetLeft(this.curMoveToolbarCopy, flag);
+                Canvas.SetLeft(this.curMoveToolbarCopy, left);
                 Canvas.SetTop(this.curMoveToolbarCopy, Canvas.GetTop(this.curMoveToolbar));
                 this.curMoveToolbarCopy.Visibility = Visibility.Visible;
                 this.MainCanvas.Children.Add(this.curMoveToolbarCopy);
@@ -315,21 +315,21 @@ namespace BookReader.WPF
         {
             if (this.isToolBarDrag)
             {
-                Point flag = e.GetPosition(this.MainCanvas);
+                Point mousePos = e.GetPosition(this.MainCanvas);
                 if (this.curMoveToolbarCopy.Tag != null && this.curMoveToolbarCopy.Tag.ToString() == "0")
                 {
-                    Canvas.SetLeft(this.curMoveToolbarCopy, flag.X);
-                    Canvas.SetTop(this.curMoveToolbarCopy, flag.Y);
+                    Canvas.SetLeft(this.curMoveToolbarCopy, mousePos.X);
+                    Canvas.SetTop(this.curMoveToolbarCopy, mousePos.Y);
                 }
                 else
                 {
-                    Canvas.SetLeft(this.curMoveToolbarCopy, flag.X - this.curMoveToolbarCopy.ActualWidth);
-                    Canvas.SetTop(this.curMoveToolbarCopy, flag.Y - this.curMoveToolbarCopy.ActualHeight);
+                    Canvas.SetLeft(this.curMoveToolbarCopy, mousePos.X - this.curMoveToolbarCopy.ActualWidth);
+                    Canvas.SetTop(this.curMoveToolbarCopy, mousePos.Y - this.curMoveToolbarCopy.ActualHeight);
                 }
                 Point point = new Point(this.MainCanvas.ActualWidth, this.MainCanvas.ActualHeight);
                 double actualWidth = this.curMoveToolbarCopy.Width;
                 double actualHeight = this.curMoveToolbarCopy.Height;
-                if ((point.Y - flag.Y) < 300 && (point.X - flag.X) > 120 && flag.X > 120)
+                if ((point.Y - mousePos.Y) < 300 && (point.X - mousePos.X) > 120 && mousePos.X > 120)
                 {
                     if (actualWidth < actualHeight)
                     {
@@ -337,7 +337,7 @@ namespace BookReader.WPF
                         this.curMoveToolbarCopy.Height = actualWidth;
                     }
                 }
-                else if ((flag.X < 300 || (point.X - flag.X) < 300) && (point.Y - flag.Y) > 120)
+                else if ((mousePos.X < 300 || (point.X - mousePos.X) < 300) && (point.Y - mousePos.Y) > 120)
                 {
                     if (actualWidth > actualHeight)
                     {
@@ -723,12 +723,12 @@ namespace BookReader.WPF
         /// <param name="status">状态：normal/upon/click</param>
         public void setMainBtnStatus(string tag, string status)
         {
-            int flag = 0;  //主标注条坐标
+            int mainIndex = 0;  //主标注条坐标
             int subIndex = -1; //子标注条坐标
             string tempTag = tag;
             if (tag.IndexOf("_") < 0)
             {
-                if (!int.TryParse(tag, out flag))
+                if (!int.TryParse(tag, out mainIndex))
                 {
                     return;
                 }
@@ -741,7 +741,7 @@ namespace BookReader.WPF
                 {
                     tag = tag.Substring(1, 2); //隐藏状态的"011"对应子菜单spTool11
                 }
-                if (!int.TryParse(tag, out flag))
+                if (!int.TryParse(tag, out mainIndex))
                 {
                     return;
                 }
@@ -750,11 +750,11 @@ namespace BookReader.WPF
                     return;
                 }
             }
-            if (flag > 5)
+            if (mainIndex > 5)
             {
-                flag = flag + 1;
+                mainIndex = mainIndex + 1;
             }
-            Image img = this.spTool.Children[flag] as Image;
+            Image img = this.spTool.Children[mainIndex] as Image;
             if (img == null)
             {
                 return;
@@ -1063,7 +1063,7 @@ namespace BookReader.WPF
             annotModifyInfo = BookCore.Util.AnnotInfoUtil.Instance.GetAnnotModifyInfo();
             this.clientJsonFdfAnnotInfos.Clear();
             this.uploadedCount = 0;
-            BookObject flag = new BookObject();
+            BookObject bookObject = new BookObject();
             List<Util.Download.Entity.BookObject> cloudBookObjects = new List<BookObject>();
             if (annotModifyInfo.AnnotInfos.Count > 0 || annotModifyInfo.RemovedIds.Count > 0)
             {
@@ -1072,24 +1072,24 @@ namespace BookReader.WPF
                 annotInfo.Name = "clientRes.json" + UPLOAD_SUFFIX;
                 annotInfo.Type = CLIENT_JSON_TYPE;
                 this.clientJsonFdfAnnotInfos.Add(annotInfo);
-                flag = new BookObject();
-                flag.UserData = annotInfo;
-                flag.ObsInfo = new Util.Download.Entity.ObsInfo();
-                flag.ObsInfo.BucketName = ObsConstant.ApplicationBucketName;
-                flag.ObsInfo.ObjectKey = GetObjectKey(userInfo.Id, this.BookInfo.Id, annotInfo.Name);
-                flag.ObsInfo.DownloadUploadFile = BookCore.Util.Util.GetBookResConfigFilePath(this.pdfView.GetBookFolder(), "pc", userInfo.UserName);
-                cloudBookObjects.Add(flag);
+                bookObject = new BookObject();
+                bookObject.UserData = annotInfo;
+                bookObject.ObsInfo = new Util.Download.Entity.ObsInfo();
+                bookObject.ObsInfo.BucketName = ObsConstant.ApplicationBucketName;
+                bookObject.ObsInfo.ObjectKey = GetObjectKey(userInfo.Id, this.BookInfo.Id, annotInfo.Name);
+                bookObject.ObsInfo.DownloadUploadFile = BookCore.Util.Util.GetBookResConfigFilePath(this.pdfView.GetBookFolder(), "pc", userInfo.UserName);
+                cloudBookObjects.Add(bookObject);
             }
             foreach (AnnotInfo annotInfo in annotModifyInfo.AnnotInfos)
             {
                 if (annotInfo.Type == "Mark") continue;
-                flag = new Util.Download.Entity.BookObject();
-                flag.UserData = annotInfo;
-                flag.ObsInfo = new Util.Download.Entity.ObsInfo();
-                flag.ObsInfo.BucketName = ObsConstant.ApplicationBucketName;
-                flag.ObsInfo.ObjectKey = GetObjectKey(userInfo.Id, this.BookInfo.Id, annotInfo.Name);
-                flag.ObsInfo.DownloadUploadFile = BookCore.Util.Util.GetBookResFilePath(this.pdfView.GetBookFolder(), "pc", userInfo.UserName, annotInfo.Name);
-                cloudBookObjects.Add(flag);
+                bookObject = new Util.Download.Entity.BookObject();
+                bookObject.UserData = annotInfo;
+                bookObject.ObsInfo = new Util.Download.Entity.ObsInfo();
+                bookObject.ObsInfo.BucketName = ObsConstant.ApplicationBucketName;
+                bookObject.ObsInfo.ObjectKey = GetObjectKey(userInfo.Id, this.BookInfo.Id, annotInfo.Name);
+                bookObject.ObsInfo.DownloadUploadFile = BookCore.Util.Util.GetBookResFilePath(this.pdfView.GetBookFolder(), "pc", userInfo.UserName, annotInfo.Name);
+                cloudBookObjects.Add(bookObject);
             }
             string str = BookCore.Util.Util.GetFDFilePath(this.pdfView.GetBookFolder(), userInfo.UserName, userInfo.Id);
             if (System.IO.File.Exists(str))
@@ -1099,13 +1099,13 @@ namespace BookReader.WPF
                 annotInfo.Name = userInfo.Id + ".fdf"+ UPLOAD_SUFFIX;
                 annotInfo.Type = FDF_TYPE;
                 this.clientJsonFdfAnnotInfos.Add(annotInfo);
-                flag = new BookObject();
-                flag.UserData = annotInfo;
-                flag.ObsInfo = new Util.Download.Entity.ObsInfo();
-                flag.ObsInfo.BucketName = ObsConstant.ApplicationBucketName;
-                flag.ObsInfo.ObjectKey = GetObjectKey(userInfo.Id, this.BookInfo.Id, annotInfo.Name);
-                flag.ObsInfo.DownloadUploadFile = str;
-                cloudBookObjects.Add(flag);
+                bookObject = new BookObject();
+                bookObject.UserData = annotInfo;
+                bookObject.ObsInfo = new Util.Download.Entity.ObsInfo();
+                bookObject.ObsInfo.BucketName = ObsConstant.ApplicationBucketName;
+                bookObject.ObsInfo.ObjectKey = GetObjectKey(userInfo.Id, this.BookInfo.Id, annotInfo.Name);
+                bookObject.ObsInfo.DownloadUploadFile = str;
+                cloudBookObjects.Add(bookObject);
             }
             if (cloudBookObjects.Count > 0)
             {
