@@ -140,7 +140,7 @@ namespace BookReader.WPF
             actionDic.Add("01", () => { this.pdfView.SwitchPageMode(); });
             actionDic.Add("901", () => { this.pdfView.SwitchPageMode(); });
             actionDic.Add("02_01", () => { OnAsyncToServerClicked(); });   //到云端
-            actionDic.Add("02_02", () => { OnAsyncToLoaclClicked(); });   //到本地
+            actionDic.Add("02_02", () => { OnAsyncToLocalClicked(); });   //到本地
             actionDic.Add("03", () => { //插入批注
                 Util.CommonHelper.CreateMessage("请点击需要添加批注的位置", this, 0);
                 this.setToolMode("insert"); this.pdfView.OnAddResDlg = OnInsertAnnotateClicked; });
@@ -1209,7 +1209,7 @@ namespace BookReader.WPF
                 }
             }
         }
-        private void OnAsyncToLoaclClicked()
+        private void OnAsyncToLocalClicked()
         {
                 UploadMode = UPLOAD_MODE_TO_LOCAL;
                 annotModifyInfo = BookCore.Util.AnnotInfoUtil.Instance.GetAnnotModifyInfo();
@@ -1422,11 +1422,11 @@ namespace BookReader.WPF
                 //文件头：加密后的书本ID和用户名（导入时校验用）
                 List<byte> byteStream = new List<byte>();
                 byte[] bookIDBytes = System.Text.Encoding.UTF8.GetBytes(Util.Encryption.Encrypt(bookID));
-                byte[] bookIDLentthBytes = BitConverter.GetBytes(bookIDBytes.Length);
+                byte[] bookIDLengthBytes = BitConverter.GetBytes(bookIDBytes.Length);
                 byte[] userBytes = System.Text.Encoding.UTF8.GetBytes(Util.Encryption.Encrypt(userInfo.UserName));
-                byte[] userLentthBytes = BitConverter.GetBytes(userBytes.Length);
-                byteStream.AddRange(bookIDLentthBytes);
-                byteStream.AddRange(userLentthBytes);
+                byte[] userLengthBytes = BitConverter.GetBytes(userBytes.Length);
+                byteStream.AddRange(bookIDLengthBytes);
+                byteStream.AddRange(userLengthBytes);
                 byteStream.AddRange(bookIDBytes);
                 byteStream.AddRange(userBytes);
                
@@ -1475,13 +1475,13 @@ namespace BookReader.WPF
             finally { GridLoading.Visibility = Visibility.Collapsed; }
         }
 
-        void AddToZip(ZipOutputStream ZipStream, string name, byte[] bytess)
+        void AddToZip(ZipOutputStream ZipStream, string name, byte[] bytes)
         {
             try
             {
                 ZipEntry entry = new ZipEntry(name);
                 ZipStream.PutNextEntry(entry);
-                ZipStream.Write(bytess, 0, bytess.Length);
+                ZipStream.Write(bytes, 0, bytes.Length);
             }
             catch (Exception ex) { logger.Error(ex); throw; }
         }
@@ -2149,7 +2149,7 @@ namespace BookReader.WPF
 
 
         #region 初始化
-        public void InitStoryboad()
+        public void InitStoryboard()
         {
             storyboard = new Storyboard();
             DoubleAnimation _Animation = new DoubleAnimation();
@@ -2242,7 +2242,7 @@ namespace BookReader.WPF
             hWndSource = HwndSource.FromHwnd(windowInteropHelper.Handle);
             hWndSource.AddHook(MainWindowProc);
 
-            InitStoryboad();
+            InitStoryboard();
             if (string.IsNullOrEmpty(this.BookInfo.FullName))
             {
                 this.BookInfo.FullName = "E:/书本测试/5c629fa831c44e52aa25b5ba8cd0945e/5c629fa831c44e52aa25b5ba8cd0945e.pdf";
