@@ -2198,9 +2198,9 @@ namespace BookReader.WPF
             {
                 case WM_CopyData:
                     {
-                        CustomMsg my = (CustomMsg)Marshal.PtrToStructure(lParam, typeof(CustomMsg));
-                        logger.Debug("阅读器处理窗体消息：" + my.lpData);
-                        TagContent tcContent = Newtonsoft.Json.JsonConvert.DeserializeObject<TagContent>(my.lpData);
+                        CustomMsg copyData = (CustomMsg)Marshal.PtrToStructure(lParam, typeof(CustomMsg));
+                        logger.Debug("阅读器处理窗体消息：" + copyData.lpData);
+                        TagContent tcContent = Newtonsoft.Json.JsonConvert.DeserializeObject<TagContent>(copyData.lpData);
                         if (tcContent.tag == "LoadingBegin")
                         {
                             GridLoading.Visibility = Visibility.Visible;
