@@ -18,7 +18,7 @@ namespace BookReader.WPF
             "D:/reader/uuid111/uuid111.pdf",
             "D:/reader/uuid222/uuid222.pdf"
         };
-        int iiiii = 0;
+        int openCount = 0;
         private string file_name_ = "";
         public ReaderExample()
         {
@@ -37,9 +37,9 @@ namespace BookReader.WPF
         {
             // The counter alternates between the two paths: the first open on load shows the first
             // book, and each click after that switches to the other.
-            string name = books[iiiii % 2];
+            string name = books[openCount % 2];
             OpenPDFFile(name);
-            iiiii++;
+            openCount++;
         }
 
         /// <summary>
@@ -57,9 +57,9 @@ namespace BookReader.WPF
         }
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            string name = books[iiiii % 2];
+            string name = books[openCount % 2];
             OpenPDFFile(name);
-            iiiii++;
+            openCount++;
         }
 
         private bool OpenPDFFile(string pdf_file_name)
