@@ -1692,19 +1692,19 @@ namespace BookReader.WPF
         //设置全屏标注背景
         private void SetFullImage(StackPanel toolBar)
         {
-            var tmpSP = toolBar.Children[13] as Image;
-            if (tmpSP != null)
+            var fullScreenImg = toolBar.Children[13] as Image;
+            if (fullScreenImg != null)
             {
-                if ((tmpSP.Tag as string) != "narrow")
+                if ((fullScreenImg.Tag as string) != "narrow")
                 {
-                    tmpSP.Tag = "narrow"; tmpSP.ToolTip = "还原";
+                    fullScreenImg.Tag = "narrow"; fullScreenImg.ToolTip = "还原";
                     if (toolBar.Visibility == Visibility.Visible)
                     {
-                        tmpSP.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_narrow_click.png", UriKind.Relative));
+                        fullScreenImg.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_narrow_click.png", UriKind.Relative));
                     }
                     else
                     {
-                        tmpSP.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_narrow_normal.png", UriKind.Relative));
+                        fullScreenImg.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_narrow_normal.png", UriKind.Relative));
                     }
                 }
             }
@@ -1712,19 +1712,19 @@ namespace BookReader.WPF
         //设置还原标注背景
         private void SetNarrowImage(StackPanel toolBar)
         {
-            var tmpSP = toolBar.Children[13] as Image;
-            if (tmpSP != null)
+            var fullScreenImg = toolBar.Children[13] as Image;
+            if (fullScreenImg != null)
             {
-                if ((tmpSP.Tag as string) != "full")
+                if ((fullScreenImg.Tag as string) != "full")
                 {
-                    tmpSP.Tag = "full"; tmpSP.ToolTip = "全屏";
+                    fullScreenImg.Tag = "full"; fullScreenImg.ToolTip = "全屏";
                     if (toolBar.Visibility == Visibility.Visible)
                     {
-                        tmpSP.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_full_normal.png", UriKind.Relative));
+                        fullScreenImg.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_full_normal.png", UriKind.Relative));
                     }
                     else
                     {
-                        tmpSP.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_full_click.png", UriKind.Relative));
+                        fullScreenImg.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_full_click.png", UriKind.Relative));
                     }
                 }
             }
@@ -2061,13 +2061,13 @@ namespace BookReader.WPF
         }
         private void SetNarrowNormalImage(StackPanel toolBar)
         {
-            var tmpSP = toolBar.Children[13] as Image;
-            if (tmpSP != null)
+            var fullScreenImg = toolBar.Children[13] as Image;
+            if (fullScreenImg != null)
             {
-                if ((tmpSP.Tag as string) != "narrow")
+                if ((fullScreenImg.Tag as string) != "narrow")
                 {
-                    tmpSP.Tag = "narrow"; tmpSP.ToolTip = "还原";
-                    tmpSP.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_narrow_normal.png", UriKind.Relative));
+                    fullScreenImg.Tag = "narrow"; fullScreenImg.ToolTip = "还原";
+                    fullScreenImg.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_narrow_normal.png", UriKind.Relative));
                 }
             }
         }
