@@ -15,12 +15,12 @@ namespace BookReader.WPF.Handler
 
         private List<string> _fixedItem;
 
-        private MainWindow handler;
+        private MainWindow mainWindow;
 
         public SelectItemHandler(MainWindow main)
         {
             _selectItem = new List<string>();
-            handler = main;
+            mainWindow = main;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace BookReader.WPF.Handler
                     foreach (string item in _selectItem)
                     {
                         if (condition == null || (condition != null && condition(item)))
-                            handler.setMainBtnStatus(item, "normal");
+                            mainWindow.setMainBtnStatus(item, "normal");
                     }
                     _selectItem.Clear();
                 }
@@ -44,7 +44,7 @@ namespace BookReader.WPF.Handler
                 {
                     if (_selectItem.Contains(tag))
                     {
-                        handler.setMainBtnStatus(tag, "normal");
+                        mainWindow.setMainBtnStatus(tag, "normal");
                         _selectItem.Remove(tag);
                     }
 
@@ -94,7 +94,7 @@ namespace BookReader.WPF.Handler
             if (!string.IsNullOrEmpty(tag) && !_selectItem.Contains(tag))
             {
                 _selectItem.Add(tag);
-                handler.setMainBtnStatus(tag, "upon");
+                mainWindow.setMainBtnStatus(tag, "upon");
             }
         }
     }
