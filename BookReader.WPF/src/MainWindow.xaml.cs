@@ -465,7 +465,7 @@ namespace BookReader.WPF
                         {
                             colorcheck = true;
                         }
-                        if ((child as ImgRbtWithoutText).GroupName == "pens" && tmpImg.IsChecked == true)
+                        if (tmpImg.GroupName == "pens" && tmpImg.IsChecked == true)
                         {
                             pencheck = true;
                         }

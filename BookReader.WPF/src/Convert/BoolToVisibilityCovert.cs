@@ -12,8 +12,7 @@ namespace BookReader.WPF.Convert
         public object Convert(object value, Type targetType, object parameter,
             System.Globalization.CultureInfo culture)
         {
-            bool isVisible;
-            if (value is bool && (isVisible = (bool)value) == true)
+            if (value is bool && (bool)value)
                 return Visibility.Visible;
             return Visibility.Collapsed;
         }

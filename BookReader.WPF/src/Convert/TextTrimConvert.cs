@@ -17,11 +17,11 @@ namespace BookReader.WPF.Convert
             if (value == null || !(value is string))
                 return value;
             var res = value.ToString();
-            var fillType = (parameter is string) ? (parameter as string) : null;
+            var fillType = parameter as string;
 
             if (fillType == null)
             {
-                string[] tempArr = res.ToString().Split(new string[] { System.Environment.NewLine }, StringSplitOptions.None);
+                string[] tempArr = res.Split(new string[] { System.Environment.NewLine }, StringSplitOptions.None);
                 res = "";
                 for (int i = 0; i < tempArr.Length; i++)
                 {
