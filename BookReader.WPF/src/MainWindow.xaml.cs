@@ -1091,8 +1091,8 @@ namespace BookReader.WPF
                 bookObject.ObsInfo.DownloadUploadFile = BookCore.Util.Util.GetBookResFilePath(this.pdfView.GetBookFolder(), "pc", userInfo.UserName, annotInfo.Name);
                 cloudBookObjects.Add(bookObject);
             }
-            string str = BookCore.Util.Util.GetFDFilePath(this.pdfView.GetBookFolder(), userInfo.UserName, userInfo.Id);
-            if (System.IO.File.Exists(str))
+            string fdFileName = BookCore.Util.Util.GetFDFilePath(this.pdfView.GetBookFolder(), userInfo.UserName, userInfo.Id);
+            if (System.IO.File.Exists(fdFileName))
             {
                 AnnotInfo annotInfo = new AnnotInfo();
                 annotInfo.Id = userInfo.Id + ".fdf";
@@ -1104,7 +1104,7 @@ namespace BookReader.WPF
                 bookObject.ObsInfo = new Util.Download.Entity.ObsInfo();
                 bookObject.ObsInfo.BucketName = ObsConstant.ApplicationBucketName;
                 bookObject.ObsInfo.ObjectKey = GetObjectKey(userInfo.Id, this.BookInfo.Id, annotInfo.Name);
-                bookObject.ObsInfo.DownloadUploadFile = str;
+                bookObject.ObsInfo.DownloadUploadFile = fdFileName;
                 cloudBookObjects.Add(bookObject);
             }
             if (cloudBookObjects.Count > 0)

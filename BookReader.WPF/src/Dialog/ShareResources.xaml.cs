@@ -97,14 +97,14 @@ namespace BookReader.WPF.Dialog
             ClearData();
 
             // Only the keys matter: these types each go into the first panel as a single item.
-            Dictionary<String, bool> list1 = new Dictionary<string, bool>();
-            list1["Audio"] = false;
-            list1["Image"] = false;
-            list1["Pdf"] = false;
-            list1["Ppt"] = false;
-            list1["Txt"] = false;
-            list1["Video"] = false;
-            list1["Word"] = false;
+            Dictionary<String, bool> fileTypes = new Dictionary<string, bool>();
+            fileTypes["Audio"] = false;
+            fileTypes["Image"] = false;
+            fileTypes["Pdf"] = false;
+            fileTypes["Ppt"] = false;
+            fileTypes["Txt"] = false;
+            fileTypes["Video"] = false;
+            fileTypes["Word"] = false;
             //读取数据库信息
             List<AnnotInfo> annotInfos = AnnotInfoUtil.Instance.GetAnnotInfosByChapterId(this.ChapterId);
             // With no notes for the chapter, the panels stay empty.
@@ -114,7 +114,7 @@ namespace BookReader.WPF.Dialog
             }
             foreach (AnnotInfo annotInfo in annotInfos)
             {
-                if (list1.ContainsKey(annotInfo.Type))
+                if (fileTypes.ContainsKey(annotInfo.Type))
                 {
                     AddCheckBoxItem(Resource_Item_01, annotInfo.RealName,annotInfo);
                 }
