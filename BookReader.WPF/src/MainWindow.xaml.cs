@@ -226,7 +226,7 @@ namespace BookReader.WPF
             Canvas.SetTop(this.spTool_left, y);
             y = (mainCanvasH - this.spTool_right.ActualHeight) / 2 - 20;
             Canvas.SetTop(this.spTool_right, y);
-            y = (mainCanvasH - this.spBackForward.ActualHeight) / 2 + 0;
+            y = (mainCanvasH - this.spBackForward.ActualHeight) / 2;
             Canvas.SetTop(this.spBackForward, y);
             Canvas.SetTop(this.spBackForwardRight, y);
 
@@ -2158,7 +2158,7 @@ namespace BookReader.WPF
             storyboard.RepeatBehavior = RepeatBehavior.Forever;
             storyboard.SpeedRatio = 0.8;
             _Animation.From = 0;
-            _Animation.To = 48 * 1;
+            _Animation.To = 48;
             _Animation.Duration = new Duration(new TimeSpan(0, 0, 0, 0, 200));
             Storyboard.SetTarget(_Animation, LoadingImage);
             Storyboard.SetTargetProperty(_Animation, new PropertyPath("RenderTransform.Angle"));
