@@ -48,11 +48,11 @@ namespace BookReader.WPF.Controls
             int h = 330;
             int flagHeight = 10;
             Color borderColor = ColorUtil.ToColor("#C6C7C7");
-            StackPanel outterPanel = new StackPanel();
-            outterPanel.Background = Brushes.Transparent;
-            outterPanel.Orientation = Orientation.Vertical;
+            StackPanel outerPanel = new StackPanel();
+            outerPanel.Background = Brushes.Transparent;
+            outerPanel.Orientation = Orientation.Vertical;
             Panel.SetZIndex(this, 9999);
-            this.Child = outterPanel;
+            this.Child = outerPanel;
 
             Border contentBorder = new Border();
             contentBorder.Width = w;
@@ -61,7 +61,7 @@ namespace BookReader.WPF.Controls
             // No bottom border, so the pointer below the box reads as part of the frame.
             contentBorder.BorderThickness = new Thickness(1, 1, 1, 0);
             contentBorder.Background = Brushes.White;
-            outterPanel.Children.Add(contentBorder);
+            outerPanel.Children.Add(contentBorder);
 
             ScrollViewer sv = new ScrollViewer();
             sv.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
@@ -86,13 +86,13 @@ namespace BookReader.WPF.Controls
             flagCanvas.Background = Brushes.Transparent;
             flagCanvas.Width = w;
             flagCanvas.Height = flagHeight;
-            outterPanel.Children.Add(flagCanvas);
+            outerPanel.Children.Add(flagCanvas);
 
             Path flagPath = new Path();
             flagPath.Stroke = new SolidColorBrush(borderColor);
             flagPath.Fill = Brushes.White;
             flagPath.StrokeThickness = 1;
-            PathGeometry flagpath = new PathGeometry();
+            PathGeometry flagGeometry = new PathGeometry();
             PathFigure pathFigure = new PathFigure();
             pathFigure.IsClosed = false;
             pathFigure.IsFilled = true;
@@ -104,8 +104,8 @@ namespace BookReader.WPF.Controls
             pathFigure.Segments.Add(new LineSegment(new Point(10 + 7, 0 + 10), true));
             pathFigure.Segments.Add(new LineSegment(new Point(10 + 7 + 7, 0), true));
             pathFigure.Segments.Add(new LineSegment(new Point(w, 0), true));
-            flagpath.Figures.Add(pathFigure);
-            flagPath.Data = flagpath;
+            flagGeometry.Figures.Add(pathFigure);
+            flagPath.Data = flagGeometry;
             flagCanvas.Children.Add(flagPath);
         }
 
