@@ -848,15 +848,15 @@ namespace BookReader.WPF
             SetHideItemsBtnStatus(1, showProductAnnot, "product", null, "内嵌资源");
             try
             {
-                var parentTool1 = spTool11.Children[1] as Image;
-                var parentTool2 = spTool_left.Children[12] as Image;
-                var parentTool3 = spTool.Children[12] as Image;
-                var parentTool4 = spTool_right.Children[12] as Image;
+                var subBtn = spTool11.Children[1] as Image;
+                var leftBtn = spTool_left.Children[12] as Image;
+                var mainBtn = spTool.Children[12] as Image;
+                var rightBtn = spTool_right.Children[12] as Image;
                 if (showProductAnnot)
                 {
-                    parentTool1.Tag = "11_01";
-                    parentTool1.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_01_normal.png", UriKind.Relative));
-                    parentTool1.ToolTip = "隐藏内嵌资源";
+                    subBtn.Tag = "11_01";
+                    subBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_01_normal.png", UriKind.Relative));
+                    subBtn.ToolTip = "隐藏内嵌资源";
                     bool hasData = false;
                     for (int i = 1; i <= 3; i++)
                     {
@@ -867,10 +867,10 @@ namespace BookReader.WPF
                     }
                     if (!hasData)
                     {
-                        parentTool2.Tag = "11";
-                        parentTool3.Tag = "11"; parentTool3.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
-                        parentTool4.Tag = "11"; parentTool4.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
-                        parentTool2.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        leftBtn.Tag = "11";
+                        mainBtn.Tag = "11"; mainBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        rightBtn.Tag = "11"; rightBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        leftBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
                     }
                     if (pdfView.resOpenHelper != null)
                     {
@@ -879,15 +879,15 @@ namespace BookReader.WPF
                 }
                 else
                 {
-                    parentTool1.Tag = "011_01";
-                    parentTool1.ToolTip = "显示内嵌资源";
-                    parentTool2.Tag = "011";
-                    parentTool3.Tag = "011";
-                    parentTool4.Tag = "011";
-                    parentTool1.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_01_normal.png", UriKind.Relative));
-                    parentTool2.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
-                    parentTool4.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
-                    parentTool3.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    subBtn.Tag = "011_01";
+                    subBtn.ToolTip = "显示内嵌资源";
+                    leftBtn.Tag = "011";
+                    mainBtn.Tag = "011";
+                    rightBtn.Tag = "011";
+                    subBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_01_normal.png", UriKind.Relative));
+                    leftBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    rightBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    mainBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
                     if (pdfView.resOpenHelper != null)
                     {
                         pdfView.resOpenHelper.iSHideResources = true;
@@ -907,15 +907,15 @@ namespace BookReader.WPF
             SetHideItemsBtnStatus(2, showPCAndroidAnnot, "pc", msTypes, "自主添加资源");
             try
             {
-                var parentTool1 = spTool11.Children[2] as Image;
-                var parentTool2 = spTool_left.Children[12] as Image;
-                var parentTool3 = spTool.Children[12] as Image;
-                var parentTool4 = spTool_right.Children[12] as Image;
+                var subBtn = spTool11.Children[2] as Image;
+                var leftBtn = spTool_left.Children[12] as Image;
+                var mainBtn = spTool.Children[12] as Image;
+                var rightBtn = spTool_right.Children[12] as Image;
                 if (showPCAndroidAnnot)
                 {
-                    parentTool1.Tag = "11_02";
-                    parentTool1.ToolTip = "隐藏自主添加资源";
-                    parentTool1.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_02_normal.png", UriKind.Relative));
+                    subBtn.Tag = "11_02";
+                    subBtn.ToolTip = "隐藏自主添加资源";
+                    subBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_02_normal.png", UriKind.Relative));
                     bool hasData = false;
                     for (int i = 1; i <= 3; i++)
                     {
@@ -926,10 +926,10 @@ namespace BookReader.WPF
                     }
                     if (!hasData)
                     {
-                        parentTool2.Tag = "11";
-                        parentTool3.Tag = "11"; parentTool3.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
-                        parentTool4.Tag = "11"; parentTool4.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
-                        parentTool2.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        leftBtn.Tag = "11";
+                        mainBtn.Tag = "11"; mainBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        rightBtn.Tag = "11"; rightBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        leftBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
                     }
 
                     if (pdfView.resOpenHelper != null)
@@ -939,13 +939,13 @@ namespace BookReader.WPF
                 }
                 else
                 {
-                    parentTool1.Tag = "011_02";
-                    parentTool1.ToolTip = "显示自主添加资源";
-                    parentTool2.Tag = "011";
-                    parentTool3.Tag = "011"; parentTool3.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
-                    parentTool4.Tag = "011"; parentTool4.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
-                    parentTool2.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
-                    parentTool1.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_02_normal.png", UriKind.Relative));
+                    subBtn.Tag = "011_02";
+                    subBtn.ToolTip = "显示自主添加资源";
+                    leftBtn.Tag = "011";
+                    mainBtn.Tag = "011"; mainBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    rightBtn.Tag = "011"; rightBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    leftBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    subBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_02_normal.png", UriKind.Relative));
                     if (pdfView.resOpenHelper != null)
                     {
                         pdfView.resOpenHelper.iSHideMResources = true;
@@ -964,15 +964,15 @@ namespace BookReader.WPF
             SetHideItemsBtnStatus(3, showMarkAnnot, "pc", msTypes, "标注");
             try
             {
-                var parentTool1 = spTool11.Children[3] as Image;
-                var parentTool2 = spTool_left.Children[12] as Image;
-                var parentTool3 = spTool.Children[12] as Image;
-                var parentTool4 = spTool_right.Children[12] as Image;
+                var subBtn = spTool11.Children[3] as Image;
+                var leftBtn = spTool_left.Children[12] as Image;
+                var mainBtn = spTool.Children[12] as Image;
+                var rightBtn = spTool_right.Children[12] as Image;
                 if (showMarkAnnot)
                 {
-                    parentTool1.Tag = "11_03";
-                    parentTool1.ToolTip = "隐藏批注";
-                    parentTool1.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_03_normal.png", UriKind.Relative));
+                    subBtn.Tag = "11_03";
+                    subBtn.ToolTip = "隐藏批注";
+                    subBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_03_normal.png", UriKind.Relative));
                     bool hasData = false;
                     for (int i = 1; i <= 3; i++)
                     {
@@ -983,10 +983,10 @@ namespace BookReader.WPF
                     }
                     if (!hasData)
                     {
-                        parentTool2.Tag = "11";
-                        parentTool3.Tag = "11"; parentTool3.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
-                        parentTool4.Tag = "11"; parentTool4.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
-                        parentTool2.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        leftBtn.Tag = "11";
+                        mainBtn.Tag = "11"; mainBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        rightBtn.Tag = "11"; rightBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
+                        leftBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_11_upon.png", UriKind.Relative));
                     }
                     if (pdfView.resOpenHelper != null)
                     {
@@ -995,13 +995,13 @@ namespace BookReader.WPF
                 }
                 else
                 {
-                    parentTool1.Tag = "011_03";
-                    parentTool1.ToolTip = "显示批注";
-                    parentTool2.Tag = "011";
-                    parentTool3.Tag = "011"; parentTool3.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
-                    parentTool4.Tag = "011"; parentTool4.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
-                    parentTool2.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
-                    parentTool1.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_03_normal.png", UriKind.Relative));
+                    subBtn.Tag = "011_03";
+                    subBtn.ToolTip = "显示批注";
+                    leftBtn.Tag = "011";
+                    mainBtn.Tag = "011"; mainBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    rightBtn.Tag = "011"; rightBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    leftBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_normal.png", UriKind.Relative));
+                    subBtn.Source = new BitmapImage(new Uri("/BookReader.WPF;component/Resources/toolbar/tb_011_03_normal.png", UriKind.Relative));
                     if (pdfView.resOpenHelper != null)
                     {
                         pdfView.resOpenHelper.iSHideMark = true;
