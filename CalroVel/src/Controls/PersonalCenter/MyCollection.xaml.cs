@@ -1183,21 +1183,21 @@ namespace CalroVel.Controls.PersonalCenter
                 {
                     StackPanel panel;
                     if ((panel = imageButton.Parent as StackPanel) != null)
-                        this.Dispatcher.BeginInvoke(new Action<string, string, StackPanel>((id1, replyId, p) =>
+                        this.Dispatcher.BeginInvoke(new Action<string, string, StackPanel>((questionUuid, replyId, p) =>
                         {
                             try
                             {
                                 // The page the reply's row came from: the row (button row, its
                                 // grid, the reply view, the row) sits at index / page size.
                                 int page = replay_list.Children.IndexOf(((p.Parent as FrameworkElement).Parent as FrameworkElement).Parent as UIElement) / replyPageSize;
-                                var request1 = new GetMyReplyList.Request() { Uuid = id1, Page = page, Size = replyPageSize };
-                                GetMyReplyList.Response response1 = RestManager.CallRest<GetMyReplyList.Request, GetMyReplyList.Response>(request1, request1.RespType);
-                                if (response1 != null && response1.Code == 200)
+                                var replyRequest = new GetMyReplyList.Request() { Uuid = questionUuid, Page = page, Size = replyPageSize };
+                                GetMyReplyList.Response replyResponse = RestManager.CallRest<GetMyReplyList.Request, GetMyReplyList.Response>(replyRequest, replyRequest.RespType);
+                                if (replyResponse != null && replyResponse.Code == 200)
                                 {
-                                    if (response1.Body.ReplyList?.Content != null)
+                                    if (replyResponse.Body.ReplyList?.Content != null)
                                     {
                                         // Matched by ReplyId on the page fetched for its row.
-                                        var item = response1.Body.ReplyList.Content.Find(new Predicate<GetMyReplyList.Response.Content>(r => r.UserCheck?.ReplyId == replyId));
+                                        var item = replyResponse.Body.ReplyList.Content.Find(new Predicate<GetMyReplyList.Response.Content>(r => r.UserCheck?.ReplyId == replyId));
                                         if (item != null)
                                         {
                                             // The button row holds report, reply and like (3
